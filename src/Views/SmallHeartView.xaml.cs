@@ -1,0 +1,30 @@
+using System.Windows;
+using Pelretix.Base;
+using Pelretix.ViewModel;
+using Microsoft.Phone.Controls;
+using Pelretix.Extensions;
+
+namespace Pelretix.Views
+{
+    public partial class SmallHeartView : PhoneApplicationPage
+    {
+        public SmallHeartView()
+        {
+            InitializeComponent();
+            lbx.RegisterScrollBottomHandler((s, e) =>
+            {
+                if (!SmallHeartViewModel.isGetnew)
+                {
+                    SmallHeartViewModel.LikeGetLikedList();
+                }
+            });
+        }
+        private SmallHeartViewModel SmallHeartViewModel
+        {
+            get
+            {
+                return DataContext as SmallHeartViewModel;
+            }
+        }
+    }
+}
