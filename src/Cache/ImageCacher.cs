@@ -32,7 +32,7 @@ namespace Pelretix.Cache
             return GetCacheImage(uri.OriginalString, defaultUri);
         }
 
-        public static object GetCacheImage(string url, string defaultUri)
+        public static object GetCacheImage(string url, string defaultUri = null)
         {
             if (String.IsNullOrEmpty(url) || url.StartsWith("http://") == false)
             {

@@ -11,9 +11,9 @@ namespace Pelretix.Utils
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
     
-    public class StringUtil
+    public static class StringUtil
     {
-        public static string GetUrlParamValue(string url,string param)
+        public static string GetUrlParamValue(this string url,string param)
         {
             string result = null;
             // With no '?', IndexOf returns -1, so the +1 makes the whole url get scanned as
