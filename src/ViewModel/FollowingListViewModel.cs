@@ -31,6 +31,7 @@ namespace Pelretix.ViewModel
         public FollowingListViewModel()
         {
             userId = DataShare.Read("UserId") as string;
+            GetFollowFollowing();
         }
 
         public void GetFollowFollowing()
