@@ -11,6 +11,11 @@ namespace Pelretix.Tests;
 
 public class FoundationTests
 {
+    public FoundationTests()
+    {
+        System.Net.WebRequest.DefaultWebProxy = null;
+    }
+
     private static (string received, string failed) Call(Action<Action, Action<string>, Action<string>> request)
     {
         var done = new TaskCompletionSource<(string, string)>();
