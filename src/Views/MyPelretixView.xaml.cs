@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using Pelretix.ViewModels;
 using Pelretix.Utils;
 using Pelretix.API;
 using Pelretix.Data;

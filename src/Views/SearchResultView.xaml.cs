@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Pelretix.Extensions;
 using Pelretix.API;
-using Pelretix.API.RequestEvents;
 using Pelretix.Model;
 using Pelretix.Data;
 using Pelretix.Services;

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using Pelretix.Model;
 using Pelretix.Data;
 using Pelretix.API;
-using Pelretix.API.RequestEvents;
 using Pelretix.Utils;
 
 namespace Pelretix.Views

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Pelretix.API;
 using Pelretix.Model;
-using Pelretix.Resources;
 using Pelretix.Utils;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;

@@ -12,7 +12,6 @@ using System.Windows.Media;
 using Pelretix.Services;
 using GalaSoft.MvvmLight.Messaging;
 using System.Threading;
-using Pelretix.Views.Connect;
 using Pelretix.Views;
 
 namespace Pelretix.Views

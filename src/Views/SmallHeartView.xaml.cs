@@ -1,5 +1,4 @@
 using System.Windows;
-using Pelretix.Base;
 using Pelretix.ViewModel;
 using Microsoft.Phone.Controls;
 using Pelretix.Extensions;

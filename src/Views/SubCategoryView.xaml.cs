@@ -6,14 +6,12 @@ using System.Windows.Media;
 using Pelretix.API;
 using Pelretix.Data;
 using Pelretix.Model;
-using Pelretix.Resources;
 using Pelretix.Utils;
 using Pelretix.ViewModel;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using System.Collections.Generic;
 using System.Linq;
-using Pelretix.Base;
 
 namespace Pelretix.Views
 {
