@@ -368,7 +368,7 @@ namespace Pelretix.Views
 				var twitter = new Twitter();
 				twitter.TwitterCreateTime = "1";
 				twitter.Author = new User() {
-					AvatarC = DataStore.Read<string>("AvatarC"),
+					AvatarC = DataStore.Read<string>("AvatarA"),
 					NickName = DataStore.Read<string>("NickName")
 				};
 				twitter.Content = content;
