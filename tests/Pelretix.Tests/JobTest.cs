@@ -43,6 +43,10 @@ public abstract class JobTest : IDisposable
             Thread.Sleep(50);
         }
         Assert.True(condition(), "condition not reached");
+        // let the UI thread finish what it has queued (a page counter moves on after the list is set)
+        var idle = new ManualResetEventSlim();
+        UIDispatcher.BeginInvoke(idle.Set);
+        Assert.True(idle.Wait(5000));
     }
 
     /// <summary>Signs in as LoginView does.</summary>

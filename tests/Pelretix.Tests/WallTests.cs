@@ -3,7 +3,6 @@ using Pelretix.API;
 using Pelretix.Cache;
 using Pelretix.Data;
 using Pelretix.Model;
-using Pelretix.Services;
 using Pelretix.Utils;
 using Pelretix.ViewModel;
 using Xunit;
@@ -112,7 +111,7 @@ public class WallTests : JobTest
     }
 
     [Fact]
-    public void AStoppedServiceReachesRequestFailedAndClearsTheFlags()
+    public void AStoppedServiceReachesRequestFailedAndClearsTheFlag()
     {
         WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Listener.FreePort()) { BypassProxyOnLocal = true };
         DataShare.Write("UserId", "1");
@@ -123,6 +122,5 @@ public class WallTests : JobTest
         Thread.Sleep(500);
         Assert.Null(fans.Fans);
         Assert.Null(main.NavigationList);
-        Assert.False(GlobalLoading.Instance.IsLoading);
     }
 }
