@@ -37,23 +37,22 @@ namespace Pelretix.API
                     () => WebRequestHelper.BeginGetResponse(request, received, failed), failed);
             }
 
-            public static byte[] GetMultipartFormData(Dictionary<string, object> parameters, string boundary)
+            private static byte[] GetMultipartFormData(Dictionary<string, object> parameters, string boundary)
             {
                 MemoryStream stream = new MemoryStream();
                 foreach (KeyValuePair<string, object> param in parameters)
                 {
+                    StringUtil.WriteBytes(stream, "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + param.Key + "\"");
                     FileParameter file = param.Value as FileParameter;
                     if (file != null)
                     {
-                        StringUtil.WriteBytes(stream, "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + param.Key
-                            + "\"; filename=\"" + file.FileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+                        StringUtil.WriteBytes(stream, "; filename=\"" + file.FileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
                         stream.Write(file.File, 0, file.File.Length);
                         StringUtil.WriteBytes(stream, "\r\n");
                     }
                     else
                     {
-                        StringUtil.WriteBytes(stream, "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + param.Key
-                            + "\"\r\n\r\n" + param.Value + "\r\n");
+                        StringUtil.WriteBytes(stream, "\r\n\r\n" + param.Value + "\r\n");
                     }
                 }
                 StringUtil.WriteBytes(stream, "--" + boundary + "--\r\n");

@@ -72,10 +72,6 @@ namespace Pelretix.API
                 }
                 catch (Exception)
                 {
-                    result = null;
-                }
-                if (result == null)
-                {
                     requestFailed(REQUEST_FAILED);
                     return;
                 }

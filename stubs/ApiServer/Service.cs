@@ -278,7 +278,7 @@ internal sealed class Service
             case "twitter/attr_list":
                 return Posts(Walls().Where(t => t.Nid == Get(p, "attr_id")).OrderByDescending(t => t.Created), offset, limit, me);
             case "profile/stats":
-                UserRec shown = User(Get(p, "userid")) ?? users.FirstOrDefault(u => u.Nickname == Get(p, "nickname"));
+                UserRec shown = Profiled(p);
                 if (shown == null)
                 {
                     return Error("user_not_exist", "40005", "用户不存在");
@@ -301,7 +301,7 @@ internal sealed class Service
                     { "beFollowed", (me != null && follows.Contains((shown.Id, me.Id))) ? "true" : "false" },
                 };
             case "profile/feed":
-                UserRec owner = User(Get(p, "userid")) ?? users.FirstOrDefault(u => u.Nickname == Get(p, "nickname"));
+                UserRec owner = Profiled(p);
                 if (owner == null)
                 {
                     return Error("user_not_exist", "40005", "用户不存在");
@@ -348,7 +348,7 @@ internal sealed class Service
                 opinions.Add(Get(p, "text"));
                 return new { message = "感谢您的反馈" };
             case "account/login":
-                UserRec signedIn = users.FirstOrDefault(u => (u.Email == Get(p, "username") || u.Nickname == Get(p, "username")) && u.Password == Get(p, "password"));
+                UserRec signedIn = Credentials(p);
                 if (signedIn == null)
                 {
                     return Error("invalid_username_password", "40010", "用户名或密码错误");
@@ -405,7 +405,7 @@ internal sealed class Service
                 UserRec owning = me;
                 if (!string.IsNullOrEmpty(Get(p, "username")))
                 {
-                    owning = users.FirstOrDefault(u => (u.Email == Get(p, "username") || u.Nickname == Get(p, "username")) && u.Password == Get(p, "password"));
+                    owning = Credentials(p);
                     if (owning == null)
                     {
                         return Error("invalid_username_password", "40010", "用户名或密码错误");
@@ -597,6 +597,18 @@ internal sealed class Service
     private UserRec User(string id)
     {
         return users.FirstOrDefault(u => u.Id == id);
+    }
+
+    /// <summary>The user named by username (email or nickname) and password, or null.</summary>
+    private UserRec Credentials(Dictionary<string, string> p)
+    {
+        return users.FirstOrDefault(u => (u.Email == Get(p, "username") || u.Nickname == Get(p, "username")) && u.Password == Get(p, "password"));
+    }
+
+    /// <summary>The user a profile call names, by userid or else by nickname.</summary>
+    private UserRec Profiled(Dictionary<string, string> p)
+    {
+        return User(Get(p, "userid")) ?? users.FirstOrDefault(u => u.Nickname == Get(p, "nickname"));
     }
 
     private PostRec Post(string id)
