@@ -48,7 +48,7 @@ namespace Pelretix.Views
         private void InitScrollEventHandler()
         {
             var verticalBars = this.scrollViewer.GetVisualChildCollection<ScrollBar>();
-            var verticalBar = verticalBars.FirstOrDefault(x => x.Orientation == Orientation.Vertical);
+            var verticalBar = verticalBars.FirstOrDefault(x => x.Orientation == System.Windows.Controls.Orientation.Vertical);
             if (verticalBar != null)
             {
                 verticalBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.VerticalScrollBar_ValueChanged);
@@ -503,7 +503,7 @@ namespace Pelretix.Views
 				this.replyList.Children.Add(topImage);
 
 				var middle = new StackPanel();
-				middle.Orientation = Orientation.Vertical;
+				middle.Orientation = System.Windows.Controls.Orientation.Vertical;
 
 				var middleImg = new BitmapImage();
 				middleImg.UriSource = new Uri("/Resource/box_mid.png",UriKind.Relative);
@@ -568,7 +568,7 @@ namespace Pelretix.Views
 				var middleimage = new BitmapImage();
 				middleimage.UriSource = new Uri("/Resource/box_mid.png",UriKind.Relative);
 
-				middle.Orientation = Orientation.Vertical;
+				middle.Orientation = System.Windows.Controls.Orientation.Vertical;
 				middleimage.UriSource = new Uri("/Resource/box_mid.png",UriKind.Relative);
 				middle.Background = new ImageBrush() { ImageSource = middleimage };
 
@@ -643,7 +643,7 @@ namespace Pelretix.Views
 				this.replyList.Children.Add(topImage);
 
 				var middle = new StackPanel();
-				middle.Orientation = Orientation.Vertical;
+				middle.Orientation = System.Windows.Controls.Orientation.Vertical;
 
 				var middleImg = new BitmapImage();
 				middleImg.UriSource = new Uri("/Resource/box_mid.png",UriKind.Relative);

@@ -262,7 +262,7 @@ namespace Pelretix.Views
             AboutPrompt about = new AboutPrompt();
             about.Title = "请选择";
             StackPanel panel = new StackPanel();
-            panel.Orientation = Orientation.Horizontal;
+            panel.Orientation = System.Windows.Controls.Orientation.Horizontal;
             Button button1 = new Button();
             button1.Content = "拍摄照片";
             button1.Click += (sender, e) =>

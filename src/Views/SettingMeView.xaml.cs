@@ -211,7 +211,7 @@ namespace Pelretix.Views
             AboutPrompt popUpAT = new AboutPrompt();
             popUpAT.Title = "请选择";
             StackPanel sp = new StackPanel();
-            sp.Orientation = Orientation.Vertical;
+            sp.Orientation = System.Windows.Controls.Orientation.Vertical;
             Button btn = new Button();
             btn.Content = "拍摄照片";
             btn.Click += delegate(object sender, RoutedEventArgs e)

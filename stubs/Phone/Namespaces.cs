@@ -6,4 +6,3 @@ namespace System.Windows.Controls { }
 namespace System.Windows.Ink { }
 namespace System.Windows.Media.Animation { }
 namespace System.Windows.Resources { }
-namespace System.ServiceModel.Web { }
