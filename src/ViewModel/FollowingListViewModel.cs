@@ -31,7 +31,6 @@ namespace Pelretix.ViewModel
         public FollowingListViewModel()
         {
             userId = DataShare.Read("UserId") as string;
-            GetFollowFollowing();
         }
 
         public void GetFollowFollowing()

@@ -78,11 +78,15 @@ public class PeopleTests : JobTest
     {
         DataShare.Write("UserId", SignIn("u1@example.com").UserId);
         var following = new FollowingListViewModel();
+        following.offset = 0;
+        following.GetFollowFollowing();
         Until(() => following.Followers != null);
-        Assert.Equal(new[] { "阿紫", "糖糖" }, following.Followers.Select(u => u.NickName));
         Assert.All(following.Followers, u => Assert.Equal("1", u.FollowStatus));
         following.FollowDelete("2");
         Until(() => following.Followers[0].FollowStatus == "0");
+        // the page's load is the only one: each user once, and the next page starts at 20
+        Assert.Equal(new[] { "阿紫", "糖糖" }, following.Followers.Select(u => u.NickName));
+        Assert.Equal(20, following.offset);
         Assert.Equal("1", Call<ProfileStats>((s, r, f) => Agent.ProfileStats("1", null, Token, s, r, f)).Stats.FollowingNum);
     }
 
