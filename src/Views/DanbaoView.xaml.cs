@@ -372,21 +372,21 @@ namespace Pelretix.Views
 					NickName = DataStore.Read<string>("NickName")
 				};
 				twitter.Content = content;
-				if (feedReplyList != null && feedReplyList.Data != null
-						&& feedReplyList.Data.Count() > 0)
+				if (allReplyList != null && allReplyList.Data != null
+						&& allReplyList.Data.Count() > 0)
 				{
-					var lst = new List<Twitter>(feedReplyList.Data);
+					var lst = new List<Twitter>(allReplyList.Data);
 					lst.Insert(0, twitter);
-					feedReplyList.Data = lst.ToArray();
+					allReplyList.Data = lst.ToArray();
 				}
 				else
 				{
-					feedReplyList = new TwitterList();
-					feedReplyList.Data = new Twitter[1];
-					feedReplyList.Data[0] = twitter;
+					allReplyList = new TwitterList();
+					allReplyList.Data = new Twitter[1];
+					allReplyList.Data[0] = twitter;
 				}
 				
-				ShowReplyList();
+				ShowReplyList1();
 				Reply(content);
 			};
 			inputPrompt.Show();
