@@ -119,7 +119,11 @@ namespace Pelretix.Views
                     }
                     else
                     {
-                        ToastHelper.Show("绑定失败");
+                        Utils.UIDispatcher.BeginInvoke(() =>
+                        {
+                            Services.GlobalLoading.Instance.IsLoading = false;
+                            ToastHelper.Show("绑定失败");
+                        });
                     }
                 }, (error) =>
                 {
