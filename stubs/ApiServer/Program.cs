@@ -4,4 +4,4 @@ using Pelretix.ApiServer;
 int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
 using var server = ApiServer.Start(port);
 Console.WriteLine("API stand-in listening on " + server.ProxyUrl + " (use it as the HTTP proxy)");
-Thread.Sleep(Timeout.Infinite);
+server.WaitForShutdown();
