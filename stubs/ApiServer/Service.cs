@@ -6,6 +6,10 @@
  */
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using MetadataExtractor;
+using MetadataExtractor.Formats.FileType;
+using MetadataExtractor.Formats.Jpeg;
+using MetadataExtractor.Formats.Png;
 
 namespace Pelretix.ApiServer;
 
@@ -47,6 +51,14 @@ internal sealed class Service
         public string Nid, Name, ParentNid, Method;
     }
 
+    /// <summary>An uploaded picture, its type and size as read from the image itself.</summary>
+    public sealed class PictureRec
+    {
+        public byte[] Bytes;
+        public string ContentType;
+        public int Width, Height;
+    }
+
     private readonly List<UserRec> users = new List<UserRec>();
     private readonly List<PostRec> posts = new List<PostRec>();
     private readonly HashSet<(string Follower, string Followee)> follows = new HashSet<(string, string)>();
@@ -55,7 +67,7 @@ internal sealed class Service
     private readonly HashSet<string> codes = new HashSet<string>();
     private readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
     private readonly Dictionary<string, (string Type, string Account)> auths = new Dictionary<string, (string, string)>();
-    private readonly Dictionary<string, byte[]> pictures = new Dictionary<string, byte[]>();
+    private readonly Dictionary<string, PictureRec> pictures = new Dictionary<string, PictureRec>();
     private readonly List<string> opinions = new List<string>();
     private int nextId = 1000;
 
@@ -121,13 +133,13 @@ internal sealed class Service
         messages.Add(new MessageRec { Id = "m" + (nextId++), From = from, To = to, Content = content, Time = time });
     }
 
-    public byte[] Picture(string path)
+    public PictureRec Picture(string path)
     {
         lock (this)
         {
             Match upload = Regex.Match(path ?? "", @"^/upload/(p\d+)");
-            byte[] bytes;
-            return upload.Success && pictures.TryGetValue(upload.Groups[1].Value, out bytes) ? bytes : null;
+            PictureRec picture;
+            return upload.Success && pictures.TryGetValue(upload.Groups[1].Value, out picture) ? picture : null;
         }
     }
 
@@ -254,8 +266,8 @@ internal sealed class Service
                 };
             case "category/feed":
                 string category = Get(p, "category_id");
-                return Posts(Walls().Where(t => t.Nid == category || Nav(t.Nid).ParentNid == category)
-                    .OrderByDescending(t => t.Created), offset, limit, me);
+                return Posts(Order(Walls().Where(t => t.Nid != null && (t.Nid == category || Nav(t.Nid).ParentNid == category)),
+                    Get(p, "type")), offset, limit, me);
             case "navigation/root":
                 return new { data = navigation.Where(n => n.ParentNid == null).Select(n => NavJson(n, null)).ToArray() };
             case "navigation/tree":
@@ -276,7 +288,7 @@ internal sealed class Service
             case "navigation/poster":
                 return Posts(Walls().Where(t => t.Nid == Get(p, "nid")).OrderByDescending(t => t.Created), offset, limit, me);
             case "twitter/attr_list":
-                return Posts(Walls().Where(t => t.Nid == Get(p, "attr_id")).OrderByDescending(t => t.Created), offset, limit, me);
+                return Posts(Order(Walls().Where(t => t.Nid == Get(p, "attr_id")), Get(p, "type")), offset, limit, me);
             case "profile/stats":
                 UserRec shown = Profiled(p);
                 if (shown == null)
@@ -322,19 +334,21 @@ internal sealed class Service
                         }).ToArray(),
                 };
             case "search/recommend":
+                // each root category a group, its children the words; the most liked child is the hot one
                 return new
                 {
                     r = "",
-                    groups = new[]
+                    groups = navigation.Where(n => n.ParentNid == null).Select(root =>
                     {
-                        new { title = "热门", words = new[] { new { title = "连衣裙", color = "#ff6699" }, new { title = "单肩包", color = "#666666" } } },
-                        new { title = "鞋子", words = new[] { new { title = "高跟鞋", color = "#666666" }, new { title = "平底鞋", color = "#666666" } } },
-                    },
+                        var children = navigation.Where(n => n.ParentNid == root.Nid).ToList();
+                        NavRec hot = children.OrderByDescending(n => posts.Where(t => t.Nid == n.Nid).Sum(t => t.Likers.Count)).First();
+                        return new { title = root.Name, words = children.Select(n => new { title = n.Name, color = n == hot ? "#ff6699" : "#666666" }).ToArray() };
+                    }).ToArray(),
                 };
             case "search/twitter":
                 string keyword = Get(p, "keyword") ?? "";
-                return Posts(Walls().Where(t => t.Content.Contains(keyword) || (t.GoodsTitle ?? "").Contains(keyword))
-                    .OrderByDescending(t => t.Likers.Count), offset, limit, me);
+                return Posts(Walls().Where(t => (Get(p, "filter") != "goods" || t.GoodsTitle != null)
+                    && (t.Content.Contains(keyword) || (t.GoodsTitle ?? "").Contains(keyword))).OrderByDescending(t => t.Likers.Count), offset, limit, me);
             case "search/user":
                 return new { users = users.Where(u => u.Nickname.Contains(Get(p, "keyword") ?? "")).Skip(offset).Take(limit).Select(u => UserJson(u, me)).ToArray() };
             case "follow/followers":
@@ -393,10 +407,13 @@ internal sealed class Service
                     {
                         return Error("bound_to_another_account", "40022", "已经绑定了其它账号");
                     }
-                    string generated = external.Type + "_" + external.Account;
-                    while (users.Any(u => u.Nickname == generated))
+                    // the nickname rule's characters and length (CheckNickname), a number added while it is taken
+                    string name = Regex.Replace(external.Type + "_" + external.Account, @"[^\p{L}\p{N}_]", "_");
+                    name = name.Substring(0, Math.Min(name.Length, NicknameLength));
+                    string generated = name;
+                    for (int n = 2; users.Any(u => u.Nickname == generated); n++)
                     {
-                        generated += "_";
+                        generated = name.Substring(0, Math.Min(name.Length, NicknameLength - n.ToString().Length - 1)) + "_" + n;
                     }
                     UserRec registered = NewUser(generated, null, null);
                     registered.Connections[external.Type] = external.Account;
@@ -447,26 +464,26 @@ internal sealed class Service
                 string pid = Get(p, "pid");
                 if (!string.IsNullOrEmpty(pid))
                 {
-                    byte[] picture;
+                    PictureRec picture;
                     if (!pictures.TryGetValue(pid, out picture))
                     {
                         return Error("invalid_picture", "40030", "图片不存在");
                     }
                     post.Picture = Img + "upload/" + pid;
-                    bool png = picture.Length > 24 && picture[1] == 'P' && picture[2] == 'N' && picture[3] == 'G';
-                    post.Width = png ? (picture[18] << 8) | picture[19] : 480;
-                    post.Height = png ? (picture[22] << 8) | picture[23] : 480;
+                    post.Width = picture.Width;
+                    post.Height = picture.Height;
                 }
                 posts.Add(post);
                 return new { message = "发布成功" };
             case "picture/upload":
             case "account/upload_avatar":
-                if (uploads.Count == 0 || uploads[0].Length == 0)
+                PictureRec uploaded = uploads.Count == 0 ? null : Measure(uploads[0]);
+                if (uploaded == null)
                 {
                     return new { code = "0", message = "上传失败" };
                 }
                 string pictureId = "p" + (nextId++);
-                pictures[pictureId] = uploads[0];
+                pictures[pictureId] = uploaded;
                 if (method == "account/upload_avatar")
                 {
                     me.Avatar = Img + "upload/" + pictureId;
@@ -634,9 +651,11 @@ internal sealed class Service
         return user;
     }
 
+    private const int NicknameLength = 20;
+
     private object CheckNickname(string nickname, UserRec self)
     {
-        if (!Regex.IsMatch(nickname, @"^[\p{L}\p{N}_]{2,20}$"))
+        if (!Regex.IsMatch(nickname, @"^[\p{L}\p{N}_]{2," + NicknameLength + "}$"))
         {
             return Error("invalid_nickname", "40012", "昵称有非法字符");
         }
@@ -655,7 +674,38 @@ internal sealed class Service
 
     private IEnumerable<PostRec> Popular()
     {
-        return Walls().OrderByDescending(t => t.Likers.Count).ThenByDescending(t => t.Created);
+        return Order(Walls(), "hot");
+    }
+
+    /// <summary>Newest first, or with type=hot the most liked first (then newest).</summary>
+    private static IEnumerable<PostRec> Order(IEnumerable<PostRec> list, string type)
+    {
+        return type == "hot" ? list.OrderByDescending(t => t.Likers.Count).ThenByDescending(t => t.Created) : list.OrderByDescending(t => t.Created);
+    }
+
+    /// <summary>An upload as a picture with its type and size read from the image itself (JPEG or PNG), or null if it is neither.</summary>
+    private static PictureRec Measure(byte[] bytes)
+    {
+        try
+        {
+            IReadOnlyList<MetadataExtractor.Directory> directories = ImageMetadataReader.ReadMetadata(new MemoryStream(bytes));
+            JpegDirectory jpeg = directories.OfType<JpegDirectory>().FirstOrDefault(d => d.ContainsTag(JpegDirectory.TagImageWidth));
+            PngDirectory png = directories.OfType<PngDirectory>().FirstOrDefault(d => d.ContainsTag(PngDirectory.TagImageWidth));
+            if (jpeg == null && png == null)
+            {
+                return null;
+            }
+            return new PictureRec
+            {
+                Bytes = bytes, ContentType = directories.OfType<FileTypeDirectory>().First().GetString(FileTypeDirectory.TagDetectedFileMimeType),
+                Width = jpeg != null ? jpeg.GetImageWidth() : png.GetInt32(PngDirectory.TagImageWidth),
+                Height = jpeg != null ? jpeg.GetImageHeight() : png.GetInt32(PngDirectory.TagImageHeight),
+            };
+        }
+        catch (Exception)
+        {
+            return null; // a file the reader can't parse is not a picture
+        }
     }
 
     private IEnumerable<MessageRec> Talk(UserRec me, UserRec her)

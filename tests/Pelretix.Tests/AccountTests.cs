@@ -10,7 +10,10 @@ namespace Pelretix.Tests;
 public class AccountTests : JobTest
 {
     private static readonly byte[] Png = Convert.FromBase64String(
-        "iVBORw0KGgoAAAANSUhEUgAAAAIAAAADCAYAAAC56t6BAAAADklEQVR42mNgQAMMDAAAGAABXu1xHQAAAABJRU5ErkJggg==");
+        "iVBORw0KGgoAAAANSUhEUgAAAAIAAAADCAYAAAC56t6BAAAAEUlEQVR42mP4nzbzPwgzYDAA8Y8R71NY/AUAAAAASUVORK5CYII=");
+
+    // A JPEG header (SOI, a 336x560 SOF0, EOI): the phone uploads JPEG.
+    private static readonly byte[] Jpeg = Convert.FromBase64String("/9j/wAARCAIwAVADASIAAhEBAxEB/9k=");
 
     [Fact]
     public void SignInAndRegisterAnswerTheErrorsThePageNames()
@@ -99,7 +102,7 @@ public class AccountTests : JobTest
         var me = SignIn("u1@example.com");
         Assert.Equal("0", Call<ConnectStats>((s, r, f) => Agent.ConnectStatus(Token, s, r, f)).Status.Qzone);
         var upload = new TaskCompletionSource<string>();
-        Agent.PictureUpload(Png, Token, () => { }, upload.SetResult, e => upload.SetResult(null));
+        Agent.PictureUpload(Jpeg, Token, () => { }, upload.SetResult, e => upload.SetResult(null));
         Assert.True(upload.Task.Wait(10000));
         var picture = JsonUtil.Parse<UploadResponse>(upload.Task.Result);
         Assert.Equal("1", picture.Code);
@@ -107,8 +110,8 @@ public class AccountTests : JobTest
         Assert.Equal("发布成功", Call<ErrorMsg>((s, r, f) => Agent.TwitterAdd("新裙子", me.UserId, picture.PictureId, "weibo", Token, s, r, f)).Message);
         var latest = Call<TwitterList>((s, r, f) => Agent.TwitterLatest(0, Token, s, r, f)).Data[0];
         Assert.Equal("新裙子", latest.Content);
-        Assert.Equal(("2", "3"), (latest.PicWidth, latest.PicHeight));
-        Assert.Equal(Png, new WebClient().DownloadData(latest.JPicUrl));
+        Assert.Equal(("336", "560"), (latest.PicWidth, latest.PicHeight));
+        Assert.Equal(Jpeg, new WebClient().DownloadData(latest.JPicUrl));
     }
 
     [Fact]
