@@ -143,6 +143,7 @@ namespace Pelretix.ViewModel
                 },
                 (error) =>
                 {
+                    UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
                 });
         }
 
@@ -167,6 +168,7 @@ namespace Pelretix.ViewModel
                 },
                 (error) =>
                 {
+                    UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
                 });
         }
     }

@@ -89,7 +89,7 @@ namespace Pelretix.ViewModel
         }
 
 
-        private void NavigationTree(string nid)
+        private void NavigationTree(string nid, int retries = 3)
         {
             APIAgent.CreateInstance()
                 .NavigationTree(nid, DataStore.Read<string>("AccessToken"), () =>
@@ -114,12 +114,18 @@ namespace Pelretix.ViewModel
                         }
 
                         //  公共模块请求返回
-                    NavigationTree(nid);
+                    if (retries > 0)
+                    {
+                        NavigationTree(nid, retries - 1);
+                    }
 
                 }, error =>
                 {
                     //  公共模块请求失败返回
-                    NavigationTree(nid);
+                    if (retries > 0)
+                    {
+                        NavigationTree(nid, retries - 1);
+                    }
                 });
         }
         public void Init()
@@ -130,6 +136,7 @@ namespace Pelretix.ViewModel
                 {
                 }, OauthAuthorizeReceived, error =>
                 {
+                    UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
                 });
             }
             else
@@ -138,6 +145,7 @@ namespace Pelretix.ViewModel
                 {
                 }, TwitterPopularReceived, error =>
                 {
+                    UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
                 });
             }
         }
@@ -145,12 +153,13 @@ namespace Pelretix.ViewModel
         void OauthAuthorizeReceived(string result)
         {
             AccessCode accessCode = JsonUtil.Parse<AccessCode>(result);
-            if (!string.IsNullOrEmpty(accessCode.Code))
+            if (accessCode != null && !string.IsNullOrEmpty(accessCode.Code))
             {
                 APIAgent.CreateInstance().OauthAccessToken("90001", accessCode.Code, () =>
                 {
                 }, OauthAccessTokenReceived, error =>
                 {
+                    UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
                 });
             }
         }
@@ -158,7 +167,7 @@ namespace Pelretix.ViewModel
         void OauthAccessTokenReceived(string result)
         {
             AccessToken accessToken = JsonUtil.Parse<AccessToken>(result);
-            if (!string.IsNullOrEmpty(accessToken.Token))
+            if (accessToken != null && !string.IsNullOrEmpty(accessToken.Token))
             {
                 DataStore.Write("AccessToken", accessToken.Token);
 
@@ -166,6 +175,7 @@ namespace Pelretix.ViewModel
                 {
                 }, TwitterPopularReceived, error =>
                 {
+                    UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
                 });
             }
         }

@@ -89,14 +89,14 @@ namespace Pelretix.ViewModel
                 .PrivateMsgDeleteMsg(fromUserId, DataStore.Read<string>("AccessToken"), () =>
                 {
                     //  公共模块发起请求
-                }, PrivateMsgDeleteMsgReceived, error =>
+                }, result => PrivateMsgDeleteMsgReceived(result, fromUserId), error =>
                 {
-
+                    UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
                     //  公共模块请求失败返回
                 });
         }
 
-        void PrivateMsgDeleteMsgReceived(string result)
+        void PrivateMsgDeleteMsgReceived(string result, string fromUserId)
         {
             UIDispatcher.BeginInvoke(()=>{
 

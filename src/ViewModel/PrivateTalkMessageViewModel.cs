@@ -111,6 +111,7 @@ namespace Pelretix.ViewModel
                     //  公共模块请求返回
                 },(error)=>{
                     //  公共模块请求失败返回
+                    UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
                 });
         }
     }

@@ -14,16 +14,31 @@ public abstract class JobTest : IDisposable
 {
     protected readonly ApiServer.ApiServer Server = ApiServer.ApiServer.Start();
     protected static readonly APIAgent Agent = APIAgent.CreateInstance();
+    private readonly TextWriter stdout = Console.Out;
+    private readonly StringWriter toasts = new StringWriter();
 
     protected JobTest()
     {
         WebRequest.DefaultWebProxy = new WebProxy(Server.ProxyUrl) { BypassProxyOnLocal = true };
+        Console.SetOut(TextWriter.Synchronized(toasts));
         DataStore.Write<string>("UserId", null);
         var code = Call<AccessCode>((s, r, f) => Agent.OauthAuthorize("90001", s, r, f));
         DataStore.Write("AccessToken", Call<AccessToken>((s, r, f) => Agent.OauthAccessToken("90001", code.Code, s, r, f)).Token);
     }
 
     protected static string Token => DataStore.Read<string>("AccessToken");
+
+    /// <summary>Points the app at a service that can't be reached.</summary>
+    protected static void StopService() => WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Listener.FreePort());
+
+    /// <summary>Waits for the phone's toast (the stand-in writes it to standard output) to show text.</summary>
+    protected void UntilToast(string text) => Until(() =>
+    {
+        lock (Console.Out)
+        {
+            return toasts.ToString().Contains("ToastPrompt: " + text);
+        }
+    });
 
     /// <summary>Runs one APIAgent call and returns what reached requestReceived.</summary>
     protected static string Call(Action<Action, Action<string>, Action<string>> request)
@@ -68,6 +83,7 @@ public abstract class JobTest : IDisposable
 
     public void Dispose()
     {
+        Console.SetOut(stdout);
         Server.Dispose();
     }
 }

@@ -41,3 +41,32 @@ public sealed class Listener : IDisposable
 
     public void Dispose() => listener.Close();
 }
+
+// A proxy on 127.0.0.1 that counts the connections it takes and closes each at once.
+public sealed class ClosingProxy : IDisposable
+{
+    private readonly TcpListener socket = new TcpListener(IPAddress.Loopback, 0);
+    private int connections;
+    public string Url { get; }
+    public int Connections => Volatile.Read(ref connections);
+
+    public ClosingProxy()
+    {
+        socket.Start();
+        Url = "http://127.0.0.1:" + ((IPEndPoint)socket.LocalEndpoint).Port + "/";
+        Task.Run(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    socket.AcceptTcpClient().Close();
+                    Interlocked.Increment(ref connections);
+                }
+            }
+            catch (Exception) { }
+        });
+    }
+
+    public void Dispose() => socket.Stop();
+}

@@ -33,6 +33,10 @@ public class MessageTests : JobTest
         talk.PrivateMsgSend(new PrivateMessage { ToUserId = "2", MessageContent = "明天见" });
         Until(() => talk.Messages.Count == 3);
         Assert.Equal(("明天见", "小美"), (talk.Messages[2].MessageContent, talk.Messages[2].FromNickname));
+
+        StopService();
+        talk.PrivateMsgSend(new PrivateMessage { ToUserId = "2", MessageContent = "在吗" });
+        UntilToast("网络连接失败");
     }
 
     [Fact]

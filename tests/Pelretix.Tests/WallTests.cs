@@ -20,6 +20,12 @@ public class WallTests : JobTest
         Until(() => main.PopularTwitters != null);
         Assert.False(string.IsNullOrEmpty(Token));
         Assert.Equal(20, main.PopularTwitters.Count);
+
+        // no network at launch: the failure is shown
+        StopService();
+        DataStore.Write<string>("AccessToken", null);
+        new MainViewModel().Init();
+        UntilToast("网络连接失败");
     }
 
     [Fact]
@@ -67,6 +73,20 @@ public class WallTests : JobTest
             Assert.NotEmpty(items.Data);
             Assert.Contains(child.Info.WordName, items.Data[0].Content);
         }
+
+        // the trees fail: each is asked again a few times, not without end
+        using var closing = new ClosingProxy();
+        var gate = new ManualResetEventSlim();
+        UIDispatcher.BeginInvoke(gate.Wait);
+        main.NavigationRoot();
+        Thread.Sleep(2000); // the root is answered; its list waits on the UI thread
+        WebRequest.DefaultWebProxy = new WebProxy(closing.Url);
+        gate.Set();
+        Until(() => closing.Connections >= 3);
+        Thread.Sleep(1000);
+        int asked = closing.Connections;
+        Thread.Sleep(1000);
+        Assert.Equal(asked, closing.Connections);
     }
 
     [Fact]
