@@ -54,8 +54,8 @@ namespace Pelretix.Cache
                 Stream str = CacheStore.StreamFileFromIsoStore(requestUrl);
                 // The stream is opened here, but SetSource runs later through
                 // UIDispatcher.BeginInvoke, so the returned image may still be empty when the
-                // caller gets it.
-                UIDispatcher.BeginInvoke(() => img.SetSource(str) );
+                // caller gets it; the stream is closed once the image has read it.
+                UIDispatcher.BeginInvoke(() => { using (str) img.SetSource(str); });
             }
             else
             {
@@ -154,6 +154,10 @@ namespace Pelretix.Cache
             // image list, so the next CacheImage for that url restarts the same request.
             if (args.IsError)
             {
+                if (args.Response != null)
+                {
+                    args.Response.Close();
+                }
                 lock (pendingRequest)
                 {
                     req.Failed();
@@ -170,20 +174,20 @@ namespace Pelretix.Cache
                 pendingRequest.Remove(req.Url);
 
                 // The response is saved first and then read back from the cache, so images are
-                // filled only when the save left a file; every live target gets the same stream
-                // through UIDispatcher, and collected targets are skipped.
+                // filled only when the save left a file; every live target gets a stream of its
+                // own through UIDispatcher, and collected targets are skipped.
                 CacheStore.SaveNetToIsoStore(req.waitHandle, args.Response);
                 if (CacheStore.FileExists(req.waitHandle))
                 {
-                    Stream str = CacheStore.StreamFileFromIsoStore(req.waitHandle);
                     foreach (var imgRef in req.SourceRefs)
                     {
                         Action act = null;
                         var target = imgRef.Target as BitmapImage;
                         if (target != null)
                         {
+                            Stream str = CacheStore.StreamFileFromIsoStore(req.waitHandle);
                             if (act == null)
-                                act = () => target.SetSource(str);
+                                act = () => { using (str) target.SetSource(str); };
 
                             UIDispatcher.BeginInvoke(act);
                         }

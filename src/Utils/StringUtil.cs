@@ -38,29 +38,30 @@ namespace Pelretix.Utils
         /// </summary>
         public static string ConvertSpecialChar(string value)
         {
+            // "%" goes first, so the escapes added for the other kinds are kept as they are
+            if (!string.IsNullOrEmpty(value) && value.Contains("%"))
+            {
+                value = value.Replace("%", "%25");
+            }
             if (!string.IsNullOrEmpty(value) && value.Contains("&"))
             {
-              return  value.Replace("&", "%26");
+              value = value.Replace("&", "%26");
             }
-           else if (!string.IsNullOrEmpty(value) && value.Contains("+"))
+            if (!string.IsNullOrEmpty(value) && value.Contains("+"))
             {
-                return value.Replace("+", "%2B");
+                value = value.Replace("+", "%2B");
             }
-           else if (!string.IsNullOrEmpty(value) && value.Contains("%"))
+            if (!string.IsNullOrEmpty(value) && value.Contains("/"))
             {
-                return value.Replace("%", "%25");
+                value = value.Replace("/", "%2F");
             }
-           else if (!string.IsNullOrEmpty(value) && value.Contains("/"))
+            if (!string.IsNullOrEmpty(value) && value.Contains("?"))
             {
-                return value.Replace("/", "%2F");
+                value = value.Replace("?", "%3F");
             }
-           else if (!string.IsNullOrEmpty(value) && value.Contains("?"))
+            if (!string.IsNullOrEmpty(value) && value.Contains("="))
             {
-                return value.Replace("?", "%3F");
-            }
-           else if (!string.IsNullOrEmpty(value) && value.Contains("="))
-            {
-                return value.Replace("=", "%3D");
+                value = value.Replace("=", "%3D");
             }
                 // Null or empty input skips every branch and is returned unchanged.
                 return value;

@@ -116,13 +116,23 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Imaging
 {
-    // 不解码图片: 只记下来源
+    // 不解码图片: 只记下来源, 以及 PNG 头里的宽高 (SetSource 像解码一样读完整个流)
     public class BitmapImage
     {
         public Uri UriSource { get; set; }
+        public int PixelWidth { get; private set; }
+        public int PixelHeight { get; private set; }
 
         public void SetSource(Stream streamSource)
         {
+            MemoryStream image = new MemoryStream();
+            streamSource.CopyTo(image);
+            byte[] bytes = image.ToArray();
+            if (bytes.Length >= 24 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G')
+            {
+                PixelWidth = System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(16));
+                PixelHeight = System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(20));
+            }
         }
     }
 }

@@ -5,6 +5,7 @@ using Pelretix.API;
 using Pelretix.Cache;
 using Pelretix.Converters;
 using Pelretix.Data;
+using Pelretix.Utils;
 using Xunit;
 
 namespace Pelretix.Tests;
@@ -100,6 +101,12 @@ public class FoundationTests
         var copy = new MemoryStream();
         stream.CopyTo(copy);
         Assert.Equal(new byte[] { 1, 2, 3 }, copy.ToArray());
+    }
+
+    [Fact]
+    public void SpecialCharactersAreAllEscaped()
+    {
+        Assert.Equal("a%26b%2Bc%25d%2Fe%3Ff%3Dg", StringUtil.ConvertSpecialChar("a&b+c%d/e?f=g"));
     }
 
     [Theory]

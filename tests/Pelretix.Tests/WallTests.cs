@@ -128,6 +128,16 @@ public class WallTests : JobTest
         Assert.IsType<System.Windows.Media.Imaging.BitmapImage>(ImageCacher.GetCacheImage(url));
         Until(() => CacheStore.FileExists(url));
         Assert.Equal("/Resource/none.png", ImageCacher.GetCacheImage("relative.png", "/Resource/none.png"));
+
+        // two images of one url share a request (the first try failed, the second caller restarts it): each is drawn
+        string shared = "http://img.example/pic/4_j.jpg?" + Guid.NewGuid();
+        StopService();
+        var first = (System.Windows.Media.Imaging.BitmapImage)ImageCacher.GetCacheImage(shared);
+        Thread.Sleep(1000);
+        WebRequest.DefaultWebProxy = new WebProxy(Server.ProxyUrl);
+        var second = (System.Windows.Media.Imaging.BitmapImage)ImageCacher.GetCacheImage(shared);
+        Until(() => first.PixelWidth == 1);
+        Until(() => second.PixelWidth == 1);
     }
 
     [Fact]
