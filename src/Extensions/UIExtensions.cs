@@ -28,13 +28,16 @@ namespace Pelretix.Extensions
         public static void RegisterScrollBottomHandler(this FrameworkElement element, EventHandler handler)
         {
             // The search waits for Loaded so the template's parts are in the visual tree; if no
-            // vertical ScrollBar is found, nothing is hooked.
+            // vertical ScrollBar is found, nothing is hooked, and a bar already hooked by an
+            // earlier Loaded is not hooked again.
+            ScrollBar hooked = null;
             element.Loaded += (sender, e) =>
             {
                 var scrollBars = element.GetVisualChildCollection<ScrollBar>();
                 ScrollBar sb = scrollBars.FirstOrDefault(x => x.Orientation == Orientation.Vertical);
-                if (sb == null)
+                if (sb == null || sb == hooked)
                     return;
+                hooked = sb;
                 sb.ValueChanged += (ss, ee) =>
                 {
                     object value = sb.GetValue(ScrollBar.ValueProperty);

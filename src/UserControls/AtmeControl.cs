@@ -144,7 +144,7 @@ namespace Pelretix.UserControls
 
             TwitterCreateTime2String twitterCT = new TwitterCreateTime2String();
             TextBlock tbCreateTime = new TextBlock();
-            tbCreateTime.Width = 440 - tbSourceCode.ActualWidth;
+            tbCreateTime.Width = 440 - tbSourceCode.Width;
             tbCreateTime.Text = twitterCT.Convert(twitter.TwitterCreateTime, null, null, null) as string;
             tbCreateTime.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
             tbCreateTime.Foreground = new SolidColorBrush(Color.FromArgb(255, 102, 102, 102));
@@ -226,7 +226,7 @@ namespace Pelretix.UserControls
 
                 TwitterCreateTime2String twitterCT = new TwitterCreateTime2String();
                 TextBlock tbCreateTime = new TextBlock();
-                tbCreateTime.Width = 440 - tbSourceCode.ActualWidth;
+                tbCreateTime.Width = 440 - tbSourceCode.Width;
                 tbCreateTime.Text = twitterCT.Convert(twitter.TwitterCreateTime, null, null, null) as string;
                 tbCreateTime.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                 tbCreateTime.Foreground = new SolidColorBrush(Color.FromArgb(255, 102, 102, 102));

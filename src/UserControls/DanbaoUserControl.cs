@@ -156,7 +156,7 @@ namespace Pelretix.UserControls
                 goodsPrice.BorderThickness = new Thickness(0);
             
                 SetLeft(goodsPrice, 232);
-                SetTop(goodsPrice, 428);
+                SetTop(goodsPrice, hh + 160);
                 goodsPrice.Click+=(sender, e) =>
                 {
                     WebBrowserTask task_web = new WebBrowserTask();

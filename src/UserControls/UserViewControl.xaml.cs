@@ -12,7 +12,7 @@ namespace Pelretix.UserControls
 {
     public partial class UserViewControl : UserControl
     {
-        private static ProfileStats profileStats;
+        private ProfileStats profileStats;
 
         public static readonly DependencyProperty DataSourceProperty
             = DependencyProperty.Register("DataSource", typeof(ProfileStats),
@@ -23,7 +23,7 @@ namespace Pelretix.UserControls
             UserViewControl usc = sender as UserViewControl;
             if (e.NewValue != null && e.NewValue is ProfileStats)
             {
-                profileStats = (ProfileStats)e.NewValue;
+                ProfileStats profileStats = usc.profileStats = (ProfileStats)e.NewValue;
 
                 if (profileStats.Profile != null)
                 {
