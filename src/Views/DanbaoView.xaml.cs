@@ -105,7 +105,10 @@ namespace Pelretix.Views
                     Twitter = twitterList.Data[0];
                     this.danbaoControl.AddChildView(Twitter);
                     var heardButton = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
-                    heardButton.IsEnabled = true;
+                    foreach (ApplicationBarIconButton button in this.ApplicationBar.Buttons)
+                    {
+                        button.IsEnabled = true;
+                    }
 
                     if (Twitter.BeautyMe)
                     {
@@ -206,6 +209,7 @@ namespace Pelretix.Views
 			var replyButton = new ApplicationBarIconButton(new Uri("/Resource/ico_footer_comment.png", UriKind.Relative));
 			replyButton.Text = "评论";
 			bar.Buttons.Add(replyButton);
+			replyButton.IsEnabled = false;
 			replyButton.Click += (sender, e) => {
                 if (!IsUserLogin())
                 {
@@ -220,6 +224,7 @@ namespace Pelretix.Views
 			var sinaButton = new ApplicationBarIconButton(new Uri("/Resource/ico_footer_sina.png", UriKind.Relative));
 			sinaButton.Text = "新浪分享";
 			bar.Buttons.Add(sinaButton);
+			sinaButton.IsEnabled = false;
 			sinaButton.Click += (sender, e) => {
                 if (!IsUserLogin())
                 {
@@ -263,6 +268,7 @@ namespace Pelretix.Views
 			var qzoneButton = new ApplicationBarIconButton(new Uri("/Resource/ico_footer_qzone.png", UriKind.Relative));
 			qzoneButton.Text = "qzone分享";
 			bar.Buttons.Add(qzoneButton);
+			qzoneButton.IsEnabled = false;
 			qzoneButton.Click += (sender, e) => {
                 if (!IsUserLogin())
                 {
@@ -309,11 +315,18 @@ namespace Pelretix.Views
 		{
 			APIAgent.CreateInstance().LikeAdd(this.Twitter.TwitterId, DataStore.Read<string>("AccessToken"), () => {
             }, this.LikeAddReceived, (string error) => {
+                UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
 			});
 		}
 		private void LikeAddReceived(string result)
 		{
+			ErrorMsg errorMsg = JsonUtil.Parse<ErrorMsg>(result);
 			UIDispatcher.BeginInvoke(() => {
+				if (errorMsg != null && errorMsg.Error != null)
+				{
+					ToastHelper.Show(errorMsg.Message ?? errorMsg.Error);
+					return;
+				}
 				ToastHelper.Show("添加喜欢成功");
 				var likeButton = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
 				likeButton.IconUri = new Uri("/Resource/ico_heart.png", UriKind.Relative);
@@ -335,11 +348,18 @@ namespace Pelretix.Views
 		{
 			APIAgent.CreateInstance().LikeDelete(this.Twitter.TwitterId, DataStore.Read<string>("AccessToken"), () => {
             }, this.LikeDeleteReceived, (string error) => {
+                UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
 			});
 		}
 		private void LikeDeleteReceived(string result)
 		{
+			ErrorMsg errorMsg = JsonUtil.Parse<ErrorMsg>(result);
 			UIDispatcher.BeginInvoke(() => {
+				if (errorMsg != null && errorMsg.Error != null)
+				{
+					ToastHelper.Show(errorMsg.Message ?? errorMsg.Error);
+					return;
+				}
 				ToastHelper.Show("删除喜欢成功");
 				var likeButton = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
 				likeButton.IconUri = new Uri("/Resource/ico_like.png", UriKind.Relative);
@@ -404,7 +424,7 @@ namespace Pelretix.Views
 
                 UIDispatcher.BeginInvoke(() =>
                 {
-                    if (errorMsg.Message.Equals("回复成功"))
+                    if (errorMsg != null && "回复成功".Equals(errorMsg.Message))
                     {
                         ToastHelper.Show("回复成功");
                     }
@@ -616,6 +636,7 @@ namespace Pelretix.Views
                 var txt = new TextBlock();
                 txt.Text = "暂时没有评论";
                 txt.Foreground = new SolidColorBrush(Color.FromArgb(0xff, 102, 102, 102));
+                this.replyList.Children.Clear();
                 this.replyList.Children.Add(txt);
                 return;
             }

@@ -219,7 +219,9 @@ namespace Pelretix.Views
 
 		private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
 		{
+			this.mlsWall.ScrollToBottom -= new EventHandler(this.MLSWall_ScrollToBottom);
 			this.mlsWall.ScrollToBottom += new EventHandler(this.MLSWall_ScrollToBottom);
+			this.likeWall.ScrollToBottom -= new EventHandler(this.LikeWall_ScrollToBottom);
 			this.likeWall.ScrollToBottom += new EventHandler(this.LikeWall_ScrollToBottom);
 		}
 
@@ -310,6 +312,10 @@ namespace Pelretix.Views
 				});
 			}, delegate(string error)
 			{
+				UIDispatcher.BeginInvoke(delegate
+				{
+					ToastHelper.Show(error);
+				});
 			});
 		}
 
@@ -328,6 +334,10 @@ namespace Pelretix.Views
 				});
 			}, delegate(string error)
 			{
+				UIDispatcher.BeginInvoke(delegate
+				{
+					ToastHelper.Show(error);
+				});
 			});
 		}
 

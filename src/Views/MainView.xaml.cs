@@ -80,6 +80,7 @@ namespace Pelretix.Views
 
         private bool isGetNewPopuar = false, isGetNewLatest = false, isGetNewAttention = false;
         private bool isPopularHasNew = false, isLatestHasNew = false;
+        private bool isPopularHasNewPolling = false, isLatestHasNewPolling = false;
         private void MainView_Loaded(object sender, RoutedEventArgs e)
         {
             popularWall.ScrollToBottom += PopularWall_ScrollToBottom;
@@ -181,7 +182,11 @@ namespace Pelretix.Views
                     {
                         popularWall.Clear();
                         firstTwitterId = twitterList.Data[0].TwitterId;
-                        TwitterPopularHasNew();
+                        if (!isPopularHasNewPolling)
+                        {
+                            isPopularHasNewPolling = true;
+                            TwitterPopularHasNew();
+                        }
                     }
                     popularWall.Add(twitterList.Data.ToList());
                     popuarTwitterOffset += 20;
@@ -220,7 +225,11 @@ namespace Pelretix.Views
                     if (latestTwitterOffset == 0)
                     {
                         lastestWall.Clear();
-                        TwitterLatestHasNew();
+                        if (!isLatestHasNewPolling)
+                        {
+                            isLatestHasNewPolling = true;
+                            TwitterLatestHasNew();
+                        }
                     }
                     lastestWall.Add(twitterList.Data.ToList());
                     latestTwitterOffset += 20;
@@ -274,6 +283,14 @@ namespace Pelretix.Views
             {
             }, OauthAuthorizeReceived, (error) =>
             {
+                OauthAuthorizeLater();
+            });
+        }
+        private void OauthAuthorizeLater()
+        {
+            ThreadPool.QueueUserWorkItem((state) =>
+            {
+                Thread.Sleep(5000);
                 OauthAuthorize();
             });
         }
@@ -287,7 +304,7 @@ namespace Pelretix.Views
             }
             else
             {
-                OauthAuthorize();
+                OauthAuthorizeLater();
             }
         }
 
@@ -297,7 +314,7 @@ namespace Pelretix.Views
             {
             }, OauthAccessTokenReceived, (error) =>
             {
-                OauthAccessToken();
+                OauthAuthorizeLater();
             });
         }
         private void OauthAccessTokenReceived(string result)
@@ -317,7 +334,7 @@ namespace Pelretix.Views
             }
             else
             {
-                OauthAccessToken();
+                OauthAuthorizeLater();
             }
         }
 

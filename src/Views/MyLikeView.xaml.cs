@@ -32,6 +32,10 @@ namespace Pelretix.Views
             button1.Text = "刷新";
             button1.Click += (sender, e) =>
             {
+                if (isGetNew)
+                {
+                    return;
+                }
                 offset = 0;
                 GetProfileFeed();
             };
@@ -57,10 +61,10 @@ namespace Pelretix.Views
 
         private void ProfileFeedReceived(string result)
         {
-            isGetNew = false;
             var twitters = JsonUtil.Parse<TwitterList>(result);
             UIDispatcher.BeginInvoke(() =>
             {
+                isGetNew = false;
                 if (twitters != null && twitters.Data != null && twitters.Data.Length > 0)
                 {
                     if (offset == 0)
@@ -76,6 +80,7 @@ namespace Pelretix.Views
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
+            photoWall.ScrollToBottom -= new EventHandler(PhotoWall_ScrollToBottom);
             photoWall.ScrollToBottom +=new EventHandler(PhotoWall_ScrollToBottom);
         }
 

@@ -156,10 +156,12 @@ namespace Pelretix.Views
             ErrorMsg msg = JsonUtil.Parse<ErrorMsg>(result);
             UIDispatcher.BeginInvoke(() =>
             {
-                if (msg != null && msg.Message.Equals("发布成功"))
+                if (msg == null || !"发布成功".Equals(msg.Message))
                 {
-                    ToastHelper.Show("发布成功");
+                    ToastHelper.Show(msg != null && msg.Message != null ? msg.Message : "发布失败，请稍后重试");
+                    return;
                 }
+                ToastHelper.Show("发布成功");
                 if (NavigationService.CanGoBack)
                 {
                     NavigationService.GoBack();
@@ -174,7 +176,7 @@ namespace Pelretix.Views
                 
             }, ConnectStatsReceived, error =>
             {
-                
+                UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
             });
         }
 

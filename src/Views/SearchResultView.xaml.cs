@@ -69,6 +69,7 @@ namespace Pelretix.Views
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
+            photoWall.ScrollToBottom -= PhotoWall_ScrollToBottom;
             photoWall.ScrollToBottom += PhotoWall_ScrollToBottom;
         }
 
