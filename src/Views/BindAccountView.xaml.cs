@@ -65,7 +65,7 @@ namespace Pelretix.Views
                 Services.GlobalLoading.Instance.IsLoading = false;
             });
             Model.ErrorMsg errorMsg = Utils.JsonUtil.Parse<Model.ErrorMsg>(result);
-            if (errorMsg != null && errorMsg.Message.Equals("绑定成功"))
+            if (errorMsg != null && "绑定成功".Equals(errorMsg.Message))
             {
                 ConnectLogin();
             }
@@ -75,17 +75,21 @@ namespace Pelretix.Views
                 {
                     Utils.UIDispatcher.BeginInvoke(() =>
                     {
-                        if (errorMsg.Error.Equals("invalid_auth"))
+                        if ("invalid_auth".Equals(errorMsg.Error))
                         {
                             Utils.ToastHelper.Show("auth错误");
                         }
-                        else if (errorMsg.Error.Equals("invalid_username_password"))
+                        else if ("invalid_username_password".Equals(errorMsg.Error))
                         {
                             Utils.ToastHelper.Show("用户名/密码错误");
                         }
-                        else if (errorMsg.Error.Equals("bound_to_another_account"))
+                        else if ("bound_to_another_account".Equals(errorMsg.Error))
                         {
                             Utils.ToastHelper.Show("已经被其它星购帐号绑定过了");
+                        }
+                        else
+                        {
+                            Utils.ToastHelper.Show("绑定失败");
                         }
                     });
                 }

@@ -74,7 +74,7 @@ namespace Pelretix.Views
         {
             if (wb_ts.IsChecked.Value)
             {
-                NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=" + CONNECT_AUTH_WEIBO_URL, UriKind.Relative));
+                NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=" + HttpUtility.UrlEncode(CONNECT_AUTH_WEIBO_URL), UriKind.Relative));
             }
             else
             {
@@ -86,7 +86,7 @@ namespace Pelretix.Views
         {
             if (qq_ts.IsChecked.Value)
             {
-                NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=" + CONNECT_AUTH_QZONE_URL, UriKind.Relative));
+                NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=" + HttpUtility.UrlEncode(CONNECT_AUTH_QZONE_URL), UriKind.Relative));
             }
             else
             {
@@ -102,7 +102,7 @@ namespace Pelretix.Views
         {
             if (txwb_ts.IsChecked.Value)
             {
-                NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=" + CONNECT_AUTH_TXWEIBO_URL, UriKind.Relative));
+                NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=" + HttpUtility.UrlEncode(CONNECT_AUTH_TXWEIBO_URL), UriKind.Relative));
             }
             else
             {
@@ -144,6 +144,11 @@ namespace Pelretix.Views
                                 {
                                     txwb_ts.IsChecked = false;
                                 }
+                            }
+                            else
+                            {
+                                // the account is still linked: show the toggles as the service has them
+                                ConnectStats();
                             }
                         });
                     }, error =>

@@ -88,6 +88,7 @@ namespace Pelretix.Views
                     LoginReceived,
                     error =>
                     {
+                        this.Dispatcher.BeginInvoke(() => ToastHelper.Show(error));
                     });
             }
         }
@@ -105,6 +106,7 @@ namespace Pelretix.Views
                     RegisterReceived,
                     error =>
                     {
+                        this.Dispatcher.BeginInvoke(() => ToastHelper.Show(error));
                     });
             }
         }
@@ -279,7 +281,7 @@ namespace Pelretix.Views
             }
             else
             {
-                if (!System.Text.RegularExpressions.Regex.IsMatch(r_account.Text, @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*"))    //验证email address
+                if (!System.Text.RegularExpressions.Regex.IsMatch(r_account.Text, @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$"))    //验证email address
                 {
                     MessageBox.Show("请输入正确的邮箱！");
                     return false;

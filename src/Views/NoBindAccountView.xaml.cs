@@ -57,7 +57,7 @@ namespace Pelretix.Views
             else
             {
                 ErrorMsg msg = JsonUtil.Parse<ErrorMsg>(result);
-                if (msg != null && msg.Error.Equals("invalid_auth"))
+                if (msg != null && "invalid_auth".Equals(msg.Error))
                 {
                     UIDispatcher.BeginInvoke(() =>
                     {
@@ -94,6 +94,11 @@ namespace Pelretix.Views
                     UIDispatcher.BeginInvoke(() =>
                     {
                         GlobalLoading.Instance.IsLoading = false;
+                        if (account == null || account.User == null)
+                        {
+                            ToastHelper.Show("登录失败");
+                            return;
+                        }
                         NavigationService.Navigate(new Uri("/Views/MainView.xaml",UriKind.RelativeOrAbsolute));
                     });
                 }, error =>
@@ -101,6 +106,7 @@ namespace Pelretix.Views
                     UIDispatcher.BeginInvoke(() =>
                     {
                         GlobalLoading.Instance.IsLoading = false;
+                        ToastHelper.Show(error);
                     });
                 });
         }

@@ -65,14 +65,14 @@ namespace Pelretix.Views
                     || xuanyan.Text != DataStore.Read<string>("AboutMe"))
                 {
                     this.Focus();
-                    AccountEdit();
                     needUpdateInfoCallBack = true;
+                    AccountEdit();
                 }
                 if (stream != null)
                 {
                     this.Focus();
-                    AccountUploadAvatar();
                     needUpdateAvatarCallBack = true;
+                    AccountUploadAvatar();
                 }
             };
             #endregion
@@ -169,7 +169,7 @@ namespace Pelretix.Views
             APIAgent.CreateInstance().AccountUploadAvatar(b, DataStore.Read<string>("AccessToken"),
                 () =>
                 {
-                    GlobalLoading.Instance.IsLoading = false;
+                    GlobalLoading.Instance.IsLoading = true;
                 },
                 AccountUploadAvatarReceived,
                 (error) =>
@@ -184,6 +184,16 @@ namespace Pelretix.Views
         //头像的返回
         private void AccountUploadAvatarReceived(string result)
         {
+            UploadResponse upload = JsonUtil.Parse<UploadResponse>(result);
+            if (upload == null || upload.Code != "1")
+            {
+                UIDispatcher.BeginInvoke(() =>
+                {
+                    GlobalLoading.Instance.IsLoading = false;
+                    ToastHelper.Show("头像上传失败，请稍后重试");
+                });
+                return;
+            }
             needUpdateAvatarCallBack = false;
             if (!needUpdateInfoCallBack)
             {
@@ -256,7 +266,7 @@ namespace Pelretix.Views
             else
             {
                 int new_width, new_height;
-                if ((width / max_width) > (height / max_height))
+                if (((double)width / max_width) > ((double)height / max_height))
                 {
                     new_width = max_width;
                     new_height = height * max_width / width;
@@ -326,6 +336,10 @@ namespace Pelretix.Views
         {
             if (e.TaskResult == TaskResult.OK)
             {
+                if (stream != null)
+                {
+                    stream.Close();
+                }
                 stream = e.ChosenPhoto;
 
                 BitmapImage bitmap = new BitmapImage();

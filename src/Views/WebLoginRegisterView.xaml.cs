@@ -112,7 +112,7 @@ namespace Pelretix.Views
                 },
                 error => 
                 {
-                    
+                    UIDispatcher.BeginInvoke(() => ToastHelper.Show(error));
                 });
         }
 
