@@ -10,8 +10,8 @@ namespace Pelretix.API
     {
 
         #region API Version
-        public const string BASE_API_URL_PRE = "http://apiserver.example/1.0/";
-        public const string BASE_API_URL = "http://mobapi.example/2.0/";
+        public const string BASE_API_URL_PRE = "https://apiserver.example/1.0/";
+        public const string BASE_API_URL = "https://mobapi.example/2.0/";
 
         private static string OAUTH_AUTHORIZE = "oauth/authorize";
         private static string OAUTH_ACCESS_TOKEN = "oauth/access_token";

@@ -68,7 +68,7 @@ namespace Pelretix.Views
 			dictionary.Add("page", this.page.ToString());
 			dictionary.Add("limit", "20");
 			Dictionary<string, string> parameters = dictionary;
-			WebRequestHelper.DoGetRequest("http://mobapi.pelretix.com/2.0/" + this.param.Method, parameters, delegate
+			WebRequestHelper.DoGetRequest("https://mobapi.pelretix.com/2.0/" + this.param.Method, parameters, delegate
 			{
 				this.isNetWorking = true;
 				GlobalLoading.Instance.IsLoading = true;

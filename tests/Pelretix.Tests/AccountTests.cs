@@ -28,6 +28,10 @@ public class AccountTests : JobTest
         var account = Call<Account>((s, r, f) => Agent.AccountRegister("new@example.com", "新人", "pw", Token, s, r, f));
         Assert.Equal("新人", account.User.NickName);
         Assert.Equal("新人", Call<Account>((s, r, f) => Agent.AccountLogin("new@example.com", "pw", Token, s, r, f)).User.NickName);
+
+        // the password goes only to a service that shows a trusted certificate
+        ServicePointManager.ServerCertificateValidationCallback = null;
+        Assert.ThrowsAny<Exception>(() => Call((s, r, f) => Agent.AccountLogin("new@example.com", "pw", Token, s, r, f)));
     }
 
     [Fact]

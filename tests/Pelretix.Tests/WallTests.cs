@@ -68,7 +68,7 @@ public class WallTests : JobTest
             Assert.Equal(child.Info.WordName, param.Title);
             TwitterList items = url.Contains("navigation_poster.pelretix")
                 ? Call<TwitterList>((s, r, f) => Agent.NavigationPoster(param.Nid, 0, Token, s, r, f))
-                : Call<TwitterList>((s, r, f) => WebRequestHelper.DoGetRequest("http://mobapi.pelretix.com/2.0/" + param.Method,
+                : Call<TwitterList>((s, r, f) => WebRequestHelper.DoGetRequest("https://mobapi.pelretix.com/2.0/" + param.Method,
                     new Dictionary<string, string> { { "access_token", Token }, { "attr_id", param.Params.AttrId }, { "type", param.Params.Type }, { "page", "0" }, { "limit", "20" } }, s, r, f));
             Assert.NotEmpty(items.Data);
             Assert.Contains(child.Info.WordName, items.Data[0].Content);
