@@ -31,6 +31,7 @@ public class AccountTests : JobTest
 
         // the password goes only to a service that shows a trusted certificate
         ServicePointManager.ServerCertificateValidationCallback = null;
+        WebRequest.DefaultWebProxy = new WebProxy("http://localhost:" + Server.Port); // a connection of its own
         Assert.ThrowsAny<Exception>(() => Call((s, r, f) => Agent.AccountLogin("new@example.com", "pw", Token, s, r, f)));
     }
 
