@@ -119,10 +119,14 @@ namespace Pelretix.Views
                     DataStore.Write<string>("NickName", this.nickname.Text);
                     DataStore.Write<string>("AboutMe", this.xuanyan.Text);
                 });
-                needUpdateInfoCallBack = false;
-                if (!needUpdateAvatarCallBack)
+                // the two answers come on their own threads: one of them, the last, shows the notice
+                lock (this)
                 {
-                    UpdataOk();
+                    needUpdateInfoCallBack = false;
+                    if (!needUpdateAvatarCallBack)
+                    {
+                        UpdataOk();
+                    }
                 }
             }
             else
@@ -194,10 +198,13 @@ namespace Pelretix.Views
                 });
                 return;
             }
-            needUpdateAvatarCallBack = false;
-            if (!needUpdateInfoCallBack)
+            lock (this)
             {
-                UpdataOk();
+                needUpdateAvatarCallBack = false;
+                if (!needUpdateInfoCallBack)
+                {
+                    UpdataOk();
+                }
             }
             UIDispatcher.BeginInvoke(() =>
                 {
@@ -364,6 +371,17 @@ namespace Pelretix.Views
             }
         }
 
+
+        // 离开页面时关闭未上传的照片流
+        protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Back && stream != null)
+            {
+                stream.Close();
+                stream = null;
+            }
+            base.OnNavigatedFrom(e);
+        }
 
         //头像改变
         private void avatar_Tap(object sender, System.Windows.Input.GestureEventArgs e)
