@@ -6,10 +6,7 @@ using Pelretix.ViewModel;
 
 using var server = Pelretix.ApiServer.ApiServer.Start();
 WebRequest.DefaultWebProxy = new WebProxy(server.ProxyUrl);
-// the API's urls are https: trust the stand-in's own certificate, as a phone with it installed would
-ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
-    errors == System.Net.Security.SslPolicyErrors.None
-    || certificate.GetCertHashString() == Pelretix.ApiServer.ApiServer.Certificate.GetCertHashString();
+Pelretix.ApiServer.ApiServer.TrustCertificate(); // the API's urls are https
 
 var main = new MainViewModel();
 main.Init();

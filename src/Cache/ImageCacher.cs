@@ -5,8 +5,8 @@
  * in pendingRequest, so later callers for the same url add their weak image reference to that
  * request instead of downloading again. When the response arrives, OpenReadCompleted removes the
  * request, saves the stream with CacheStore under the url, and hands every image still alive a
- * stream of its own on the saved file. pendingRequest is only touched under its own lock, and a request's lock is
- * taken inside it.
+ * stream of its own on the saved file. pendingRequest is only touched under its own lock, and a
+ * request's lock is taken inside it.
  */
 using System;
 using System.IO;

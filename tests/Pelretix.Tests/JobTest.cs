@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Security;
 using Pelretix.API;
 using Pelretix.Data;
 using Pelretix.Model;
@@ -21,9 +20,7 @@ public abstract class JobTest : IDisposable
     protected JobTest()
     {
         WebRequest.DefaultWebProxy = new WebProxy(Server.ProxyUrl) { BypassProxyOnLocal = true };
-        // the phone would have the stand-in's certificate installed; here it is trusted by name
-        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
-            errors == SslPolicyErrors.None || certificate.GetCertHashString() == ApiServer.ApiServer.Certificate.GetCertHashString();
+        ApiServer.ApiServer.TrustCertificate();
         Console.SetOut(TextWriter.Synchronized(toasts));
         DataStore.Write<string>("UserId", null);
         var code = Call<AccessCode>((s, r, f) => Agent.OauthAuthorize("90001", s, r, f));

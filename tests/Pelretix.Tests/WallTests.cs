@@ -143,7 +143,7 @@ public class WallTests : JobTest
     [Fact]
     public void AStoppedServiceReachesRequestFailedAndClearsTheFlag()
     {
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Listener.FreePort()) { BypassProxyOnLocal = true };
+        StopService();
         DataShare.Write("UserId", "1");
         var fans = new FansViewModel();
         var main = new MainViewModel();
