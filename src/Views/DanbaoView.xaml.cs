@@ -22,12 +22,12 @@ namespace Pelretix.Views
 {
 	public partial class DanbaoView : PhoneApplicationPage
 	{
-		// URL codifikasi
+		// 第三方授权 url
 		private const string WEIBO_LOGIN_URL = "http://api.example/2.0/connect/auth?type=weibo";
 		private const string QZONE_LOGIN_URL = "http://api.example/2.0/connect/auth?type=qzone"; // Qzone Login netconnect url
 
 
-		// Konstruktor
+		// 构造函数
 		public DanbaoView()
 		{
 			InitializeComponent();
@@ -36,7 +36,7 @@ namespace Pelretix.Views
 
             this.twitterId = DataShare.Read("TwitterId") as string;
 
-            TwitterShow(); // Lanjutan di callback.
+            TwitterShow(); // 后续在回调中处理
             TwitterReplyAll();
 
             this.Loaded += (sender, e) =>
@@ -87,7 +87,7 @@ namespace Pelretix.Views
 		private void TwitterShow()
 		{
 			APIAgent.CreateInstance().TwitterShow(this.twitterId, DataStore.Read<string>("AccessToken"), () => {
-				GlobalLoading.Instance.IsLoading = true; // 1.1 显示上层进度条
+				GlobalLoading.Instance.IsLoading = true; // 显示上层进度条
             }, this.TwitterShowReceived, (string error) => {
                 UIDispatcher.BeginInvoke(() =>
                 {
@@ -104,7 +104,7 @@ namespace Pelretix.Views
                 {
                     Twitter = twitterList.Data[0];
                     this.danbaoControl.AddChildView(Twitter);
-                    var heardButton = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
+                    var likeButton = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
                     foreach (ApplicationBarIconButton button in this.ApplicationBar.Buttons)
                     {
                         button.IsEnabled = true;
@@ -112,14 +112,14 @@ namespace Pelretix.Views
 
                     if (Twitter.BeautyMe)
                     {
-                        heardButton.IconUri = new Uri("/Resource/ico_heart.png", UriKind.Relative);
+                        likeButton.IconUri = new Uri("/Resource/ico_heart.png", UriKind.Relative);
                     }
                     else
                     {
-                        heardButton.IconUri = new Uri("/Resource/ico_like.png", UriKind.Relative);
+                        likeButton.IconUri = new Uri("/Resource/ico_like.png", UriKind.Relative);
                     }
                 }
-                GlobalLoading.Instance.IsLoading = false; // 2.1 隐藏上层进度条
+                GlobalLoading.Instance.IsLoading = false; // 隐藏上层进度条
 			});
 		}
 
@@ -133,7 +133,7 @@ namespace Pelretix.Views
                 this.isGettingReply = true;
                 UIDispatcher.BeginInvoke(() =>
                 {
-                    GlobalLoading.Instance.IsLoading = true; // 1.1 显示上层进度条
+                    GlobalLoading.Instance.IsLoading = true; // 显示上层进度条
                 });
             }, TwitterReplyAllReceived, (string error) =>
             {
@@ -169,7 +169,7 @@ namespace Pelretix.Views
             UIDispatcher.BeginInvoke(() =>
             {
                 GlobalLoading.Instance.IsLoading = false; // 隐藏上层进度条
-                this.ShowReplyList1();
+                this.ShowAllReplyList();
             });
 		}
 
@@ -250,7 +250,7 @@ namespace Pelretix.Views
                             if (errorMsg.Error.Equals("not_connected")
                                 || errorMsg.Error.Equals("invalid_auth"))
                             {
-                                this.NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=http://api.example/2.0/connect/auth?type=weibo", UriKind.Relative));
+                                this.NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=" + WEIBO_LOGIN_URL, UriKind.Relative));
                             }
                         }
                     });
@@ -293,7 +293,7 @@ namespace Pelretix.Views
                             if (errorMsg.Error.Equals("not_connected")
                                 || errorMsg.Error.Equals("invalid_auth"))
                             {
-                                this.NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=http://api.example/2.0/connect/auth?type=qzone", UriKind.Relative));
+                                this.NavigationService.Navigate(new Uri("/Views/WebLoginRegisterView.xaml?url=" + QZONE_LOGIN_URL, UriKind.Relative));
                             }
                         }
                     });
@@ -406,7 +406,7 @@ namespace Pelretix.Views
 					allReplyList.Data[0] = twitter;
 				}
 				
-				ShowReplyList1();
+				ShowAllReplyList();
 				Reply(content);
 			};
 			inputPrompt.Show();
@@ -627,7 +627,7 @@ namespace Pelretix.Views
 			}
 		}
 
-        private void ShowReplyList1()
+        private void ShowAllReplyList()
         {
             // 无评论时
             if (this.allReplyList == null
