@@ -23,7 +23,7 @@ namespace Pelretix.UserControls
             {
                 if (p < m.Index)
                 {
-                    string ss = text.Substring(p, m.Index - p); ;
+                    string ss = text.Substring(p, m.Index - p);
                     Bold run = new Bold();
                     run.FontSize = text_size;
                     run.Inlines.Add(new Run { Text = ss });
@@ -37,7 +37,7 @@ namespace Pelretix.UserControls
                 if (s.StartsWith("<atme"))
                 {
                     s = "@" + s.Substring(6, s.Length - 6 - 1);
-                    r.Foreground = new SolidColorBrush { Color = Color.FromArgb(255, 255, text_size, 147) };
+                    r.Foreground = new SolidColorBrush { Color = Color.FromArgb(255, 255, 20, 147) };
                 }
                 else
                 {

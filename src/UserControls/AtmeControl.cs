@@ -156,7 +156,7 @@ namespace Pelretix.UserControls
 
        
 
-        public void AddItem1(Pelretix.Model.Twitter twitter)
+        public void AddItemWithoutSource(Pelretix.Model.Twitter twitter)
         {
             Grid g = new Grid();
             g.Width = 440;

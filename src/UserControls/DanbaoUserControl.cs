@@ -93,9 +93,9 @@ namespace Pelretix.UserControls
             this.Children.Add(heartGrid);            
 
             StackPanel backgroundPanel = new StackPanel();
-            BitmapImage imageSource02 = new BitmapImage();
-            imageSource02.UriSource = new Uri("/Resource/bg_item.png", UriKind.Relative);
-            backgroundPanel.Background = new ImageBrush() { ImageSource = imageSource02 };
+            BitmapImage backgroundImageSource = new BitmapImage();
+            backgroundImageSource.UriSource = new Uri("/Resource/bg_item.png", UriKind.Relative);
+            backgroundPanel.Background = new ImageBrush() { ImageSource = backgroundImageSource };
 
             Image goodsImage = new Image();
             int w = twitter.PicNwidth;
@@ -166,7 +166,7 @@ namespace Pelretix.UserControls
                 this.Children.Add(goodsPrice);
             }
             this.h = hh + 250;
-            this.Height = (double)this.h; //范围要根据不同内容计算
+            this.Height = this.h; //范围要根据不同内容计算
             this.UpdateLayout();
         }
 

@@ -51,9 +51,9 @@ namespace Pelretix.UserControls
             var maximum = verticalBar.GetValue(System.Windows.Controls.Primitives.RangeBase.MaximumProperty);
             if (value != null && maximum != null)
             {
-                var V = (double)value;
-                var M = (double)maximum - 5;
-                if (V >= M)
+                var valueDouble = (double)value;
+                var maximumDouble = (double)maximum - 5;
+                if (valueDouble >= maximumDouble)
                 {
                     if (ScrollToBottom != null)
                     {

@@ -40,12 +40,12 @@ namespace Pelretix.UserControls
 
         public TalkBoxDateTemplate()
         {
-            RowDefinition o = new RowDefinition() { Height = GridLength.Auto };
-            RowDefinition s = new RowDefinition() { Height = GridLength.Auto };
-            RowDefinition e = new RowDefinition() { Height = GridLength.Auto };
-            this.RowDefinitions.Add(o);
-            this.RowDefinitions.Add(s);
-            this.RowDefinitions.Add(e);
+            RowDefinition nameRow = new RowDefinition() { Height = GridLength.Auto };
+            RowDefinition arrowRow = new RowDefinition() { Height = GridLength.Auto };
+            RowDefinition messageRow = new RowDefinition() { Height = GridLength.Auto };
+            this.RowDefinitions.Add(nameRow);
+            this.RowDefinitions.Add(arrowRow);
+            this.RowDefinitions.Add(messageRow);
         }
 
         private void TalkBoxDateTemplate_Loaded(object sender, RoutedEventArgs e)

@@ -337,7 +337,7 @@ namespace Pelretix.Views
 				}
 				this.Twitter.CountLike = (++num).ToString();
 				this.Twitter.BeautyMe = true;
-				this.danbaoControl.heartNum.Text = this.Twitter.CountLike.ToString();
+				this.danbaoControl.heartNum.Text = this.Twitter.CountLike;
 			});
 		}
 
@@ -366,7 +366,7 @@ namespace Pelretix.Views
 				int num = Int32.Parse(this.Twitter.CountLike);
 				this.Twitter.CountLike = (--num).ToString();
 				this.Twitter.BeautyMe = false;
-				this.danbaoControl.heartNum.Text = this.Twitter.CountLike.ToString();
+				this.danbaoControl.heartNum.Text = this.Twitter.CountLike;
 			});
 		}
 
