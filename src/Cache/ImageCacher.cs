@@ -44,14 +44,12 @@ namespace Pelretix.Cache
                 return url;
             }
 
-            string requestUrl = url;
-
             var img = new BitmapImage();
 
             // 如果文件已经缓存到本地，则减少网络请求，直接显示；若没有缓存到，则从网络请求，并放到缓存队列里
-            if (CacheStore.FileExists(requestUrl))
+            if (CacheStore.FileExists(url))
             {
-                Stream str = CacheStore.StreamFileFromIsoStore(requestUrl);
+                Stream str = CacheStore.StreamFileFromIsoStore(url);
                 // The stream is opened here, but SetSource runs later through
                 // UIDispatcher.BeginInvoke, so the returned image may still be empty when the
                 // caller gets it; the stream is closed once the image has read it.
@@ -100,7 +98,7 @@ namespace Pelretix.Cache
             }
 
             // The url doubles as the cache key passed to CacheStore when the response is saved.
-            string waitHandle = url;
+            string cacheKey = url;
             
             lock (pendingRequest)
             {
@@ -121,7 +119,7 @@ namespace Pelretix.Cache
                 }
                 else
                 {
-                    ImageRequest req = new ImageRequest(url, waitHandle);
+                    ImageRequest req = new ImageRequest(url, cacheKey);
                     req.Completed += OpenReadCompleted;
                     req.SourceRefs.Add(image);
                     pendingRequest.Add(url, req);
@@ -176,20 +174,16 @@ namespace Pelretix.Cache
                 // The response is saved first and then read back from the cache, so images are
                 // filled only when the save left a file; every live target gets a stream of its
                 // own through UIDispatcher, and collected targets are skipped.
-                CacheStore.SaveNetToIsoStore(req.waitHandle, args.Response);
-                if (CacheStore.FileExists(req.waitHandle))
+                CacheStore.SaveNetToIsoStore(req.cacheKey, args.Response);
+                if (CacheStore.FileExists(req.cacheKey))
                 {
                     foreach (var imgRef in req.SourceRefs)
                     {
-                        Action act = null;
                         var target = imgRef.Target as BitmapImage;
                         if (target != null)
                         {
-                            Stream str = CacheStore.StreamFileFromIsoStore(req.waitHandle);
-                            if (act == null)
-                                act = () => { using (str) target.SetSource(str); };
-
-                            UIDispatcher.BeginInvoke(act);
+                            Stream str = CacheStore.StreamFileFromIsoStore(req.cacheKey);
+                            UIDispatcher.BeginInvoke(() => { using (str) target.SetSource(str); });
                         }
                     }
                 }
@@ -204,10 +198,10 @@ namespace Pelretix.Cache
 
         internal class ImageRequest
         {
-            public ImageRequest(string url, string waitHandle)
+            public ImageRequest(string url, string cacheKey)
             {
                 this.Url = url;
-                this.waitHandle = waitHandle;
+                this.cacheKey = cacheKey;
                 SourceRefs = new List<WeakReference>();
             }
 
@@ -217,7 +211,7 @@ namespace Pelretix.Cache
             private bool started;
             private WebClient wc;
             private HttpWebRequest webRequest;
-            public string waitHandle;
+            public string cacheKey;
 
             /// <summary>
             /// Start does nothing while started is true, so several callers in CacheImage can call
