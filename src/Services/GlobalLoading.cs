@@ -12,7 +12,7 @@ namespace Pelretix.Services
     public class GlobalLoading : ViewModelBase
     {
         private ProgressIndicator _mangoIndicator;
-        private static GlobalLoading _in;
+        private static GlobalLoading _instance;
         private int _loadingCount;
 
         private GlobalLoading() { }
@@ -25,16 +25,16 @@ namespace Pelretix.Services
 
         void OnRootFrameNavigated(object sender, NavigationEventArgs e)
         {
-            PhoneApplicationPage a = e.Content as PhoneApplicationPage;
-            if (a != null)
+            PhoneApplicationPage page = e.Content as PhoneApplicationPage;
+            if (page != null)
             {
-                a.SetValue(SystemTray.ProgressIndicatorProperty, _mangoIndicator);
+                page.SetValue(SystemTray.ProgressIndicatorProperty, _mangoIndicator);
             }
         }
 
         public static GlobalLoading Instance
         {
-            get { return _in ?? (_in = new GlobalLoading()); }
+            get { return _instance ?? (_instance = new GlobalLoading()); }
         }
 
         public bool IsLoading

@@ -70,9 +70,9 @@ namespace Pelretix.ViewModel
 
                             ThreadPool.QueueUserWorkItem(state =>
                                 {
-                                    foreach (Navigation dm in navigationRoot.Data)
+                                    foreach (Navigation root in navigationRoot.Data)
                                     {
-                                        NavigationTree(dm.Nid);
+                                        NavigationTree(root.Nid);
                                     }
                                 });
 

@@ -36,7 +36,7 @@ namespace Pelretix.ViewModel
                 RaisePropertyChanged(() => Title);
             }
         }
-        public bool isGetnew = false;
+        public bool isGetNew = false;
         public SmallHeartViewModel()
         {
             userId = DataShare.Read("UserId") as string;
@@ -59,12 +59,12 @@ namespace Pelretix.ViewModel
             APIAgent.CreateInstance()
                 .LikeGetLikedList(userId, page, DataStore.Read<string>("AccessToken"), () =>
                 {
-                    isGetnew = true;
+                    isGetNew = true;
                     //  公共模块发起请求
                     GlobalLoading.Instance.IsLoading = true;
                 }, LikeGetLikedListReceived, error =>
                 {
-                    isGetnew = false;
+                    isGetNew = false;
                     UIDispatcher.BeginInvoke(() =>
                     {
                         GlobalLoading.Instance.IsLoading = false;
@@ -76,7 +76,7 @@ namespace Pelretix.ViewModel
 
         void LikeGetLikedListReceived(string result)
         {
-            isGetnew = false;
+            isGetNew = false;
             {
 
                 LikedData lld = JsonUtil.Parse<LikedData>(result);

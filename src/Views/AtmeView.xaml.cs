@@ -14,7 +14,7 @@ namespace Pelretix.Views
     {
         private int page;
 
-        private bool isGetnew;
+        private bool isGetNew;
 
         public AtmeView()
         {
@@ -22,7 +22,7 @@ namespace Pelretix.Views
             TwitterAtme();
             this.scroller.RegisterScrollBottomHandler((s, e) =>
             {
-                if (!isGetnew)
+                if (!isGetNew)
                 {
                     TwitterAtme();
                 }
@@ -36,11 +36,11 @@ namespace Pelretix.Views
         {
             API.APIAgent.CreateInstance().TwitterAtme(page, Data.DataStore.Read<string>("AccessToken"), () =>
             {
-                isGetnew = true;
+                isGetNew = true;
                 Services.GlobalLoading.Instance.IsLoading = true;
             }, TwitterAtmeReceived, error =>
             {
-                isGetnew = false;
+                isGetNew = false;
                 Utils.UIDispatcher.BeginInvoke(() =>
                 {
                     Services.GlobalLoading.Instance.IsLoading = false;
@@ -55,7 +55,7 @@ namespace Pelretix.Views
         /// <param name="result"></param>
         private void TwitterAtmeReceived(string result)
         {
-            isGetnew = false;
+            isGetNew = false;
             TwitterList twitterList = JsonUtil.Parse<TwitterList>(result);
             Utils.UIDispatcher.BeginInvoke(() =>
             {

@@ -12,7 +12,7 @@ namespace Pelretix.Views
             InitializeComponent();
             lbx.RegisterScrollBottomHandler((s, e) =>
             {
-                if (!SmallHeartViewModel.isGetnew)
+                if (!SmallHeartViewModel.isGetNew)
                 {
                     SmallHeartViewModel.LikeGetLikedList();
                 }
