@@ -29,7 +29,7 @@ namespace Pelretix.Views
 
 		private int likeOffSet;
 
-		private bool her_mls_getnet;
+		private bool her_mls_getnew;
 
 		private bool her_like_getnew;
 
@@ -66,7 +66,7 @@ namespace Pelretix.Views
 		public HerView()
 		{
 			this.InitializeComponent();
-			this.nickName = (DataShare.Read("NickName") as string);
+			this.nickName = DataShare.Read("NickName") as string;
 			this.herPivot.Title = this.nickName;
 			this.GetProfileStats();
 			this.GetHerMLSData();
@@ -78,7 +78,7 @@ namespace Pelretix.Views
 			APIAgent.CreateInstance().ProfileStats(null, this.nickName, DataStore.Read<string>("AccessToken"), delegate
 			{
 				GlobalLoading.Instance.IsLoading = true;
-			}, new Action<string>(this.ProfileStatsReceived), delegate(string error)
+			}, this.ProfileStatsReceived, delegate(string error)
 			{
 				UIDispatcher.BeginInvoke(delegate
 				{
@@ -124,11 +124,11 @@ namespace Pelretix.Views
 		{
 			APIAgent.CreateInstance().ProfileFeed(null, this.nickName, this.mlsOffSet, DataStore.Read<string>("AccessToken"), "all", "book", delegate
 			{
-				this.her_mls_getnet = true;
+				this.her_mls_getnew = true;
 				GlobalLoading.Instance.IsLoading = true;
-			}, new Action<string>(this.HerMLSReceived), delegate(string error)
+			}, this.HerMLSReceived, delegate(string error)
 			{
-				this.her_mls_getnet = false;
+				this.her_mls_getnew = false;
 				UIDispatcher.BeginInvoke(delegate
 				{
 					GlobalLoading.Instance.IsLoading = false;
@@ -139,7 +139,7 @@ namespace Pelretix.Views
 
 		private void HerMLSReceived(string result)
 		{
-			this.her_mls_getnet = false;
+			this.her_mls_getnew = false;
 			TwitterList twitters = JsonUtil.Parse<TwitterList>(result);
 			UIDispatcher.BeginInvoke(delegate
 			{
@@ -162,7 +162,7 @@ namespace Pelretix.Views
 			{
 				this.her_like_getnew = true;
 				GlobalLoading.Instance.IsLoading = true;
-			}, new Action<string>(this.HerLikeReceived), delegate(string error)
+			}, this.HerLikeReceived, delegate(string error)
 			{
 				this.her_like_getnew = false;
 				UIDispatcher.BeginInvoke(delegate
@@ -227,7 +227,7 @@ namespace Pelretix.Views
 
 		private void MLSWall_ScrollToBottom(object sender, EventArgs e)
 		{
-			if (!this.her_mls_getnet)
+			if (!this.her_mls_getnew)
 			{
 				this.GetHerMLSData();
 			}
@@ -323,7 +323,7 @@ namespace Pelretix.Views
 		{
 			APIAgent.CreateInstance().FollowDelete(userId, DataStore.Read<string>("AccessToken"), delegate
 			{
-			}, delegate(string error)
+			}, delegate(string result)
 			{
 				UIDispatcher.BeginInvoke(delegate
 				{

@@ -61,18 +61,17 @@ namespace Pelretix.Views
 
 		private void TwitterList()
 		{
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("access_token", DataStore.Read<string>("AccessToken"));
-			dictionary.Add("attr_id", this.param.Params.AttrId);
-			dictionary.Add("type", this.param.Params.Type);
-			dictionary.Add("page", this.page.ToString());
-			dictionary.Add("limit", "20");
-			Dictionary<string, string> parameters = dictionary;
+			Dictionary<string, string> parameters = new Dictionary<string, string>();
+			parameters.Add("access_token", DataStore.Read<string>("AccessToken"));
+			parameters.Add("attr_id", this.param.Params.AttrId);
+			parameters.Add("type", this.param.Params.Type);
+			parameters.Add("page", this.page.ToString());
+			parameters.Add("limit", "20");
 			WebRequestHelper.DoGetRequest("https://mobapi.pelretix.com/2.0/" + this.param.Method, parameters, delegate
 			{
 				this.isNetWorking = true;
 				GlobalLoading.Instance.IsLoading = true;
-			}, new Action<string>(this.TwitterListReceived), delegate(string error)
+			}, this.TwitterListReceived, delegate(string error)
 			{
 				this.isNetWorking = false;
 				UIDispatcher.BeginInvoke(delegate
@@ -144,7 +143,7 @@ namespace Pelretix.Views
 			{
 				this.isNetWorking = true;
 				GlobalLoading.Instance.IsLoading = true;
-			}, new Action<string>(this.NavigationPosterReceived), delegate(string error)
+			}, this.NavigationPosterReceived, delegate(string error)
 			{
 				this.isNetWorking = false;
 				UIDispatcher.BeginInvoke(delegate
