@@ -31,7 +31,7 @@ namespace Pelretix.Views
                                        aboutMenuItem,
                                        settingMenuItem;
         private string attentionFeedUntilId = string.Empty;
-        private int popuarTwitterOffset = 0,
+        private int popularTwitterOffset = 0,
                     latestTwitterOffset = 0,
                     attentionTwitterOffset = 0;
         private string accessCode = string.Empty;
@@ -78,13 +78,13 @@ namespace Pelretix.Views
             }
         }
 
-        private bool isGetNewPopuar = false, isGetNewLatest = false, isGetNewAttention = false;
+        private bool isGetNewPopular = false, isGetNewLatest = false, isGetNewAttention = false;
         private bool isPopularHasNew = false, isLatestHasNew = false;
         private bool isPopularHasNewPolling = false, isLatestHasNewPolling = false;
         private void MainView_Loaded(object sender, RoutedEventArgs e)
         {
             popularWall.ScrollToBottom += PopularWall_ScrollToBottom;
-            lastestWall.ScrollToBottom += LatestWall_ScrollToBottom;
+            latestWall.ScrollToBottom += LatestWall_ScrollToBottom;
             attentionWall.ScrollToBottom += AttentionWall_ScrollToBottom;
             CheckIsUserLogin();
             while (NavigationService.CanGoBack)
@@ -94,7 +94,7 @@ namespace Pelretix.Views
         }
         private void PopularWall_ScrollToBottom(object sender, EventArgs e)
         {
-            if (!isGetNewPopuar)
+            if (!isGetNewPopular)
             {
                 TwitterPopular();
             }
@@ -153,16 +153,16 @@ namespace Pelretix.Views
 
         private void TwitterPopular()
         {
-            APIAgent.CreateInstance().TwitterPopular(popuarTwitterOffset, DataStore.Read<string>("AccessToken"), () =>
+            APIAgent.CreateInstance().TwitterPopular(popularTwitterOffset, DataStore.Read<string>("AccessToken"), () =>
             {
-                isGetNewPopuar = true;
+                isGetNewPopular = true;
                 UIDispatcher.BeginInvoke(() =>
                 {
                     GlobalLoading.Instance.IsLoading = true;
                 });
             }, TwitterPopularReceived, (error) =>
             {
-                isGetNewPopuar = false;
+                isGetNewPopular = false;
                 UIDispatcher.BeginInvoke(() =>
                 {
                     GlobalLoading.Instance.IsLoading = false;
@@ -172,13 +172,13 @@ namespace Pelretix.Views
         }
         private void TwitterPopularReceived(string result)
         {
-            isGetNewPopuar = false;
+            isGetNewPopular = false;
             TwitterList twitterList = JsonUtil.Parse<TwitterList>(result);
             UIDispatcher.BeginInvoke(() =>
             {
                 if (twitterList != null && twitterList.Data != null && twitterList.Data.Length > 0)
                 {
-                    if (popuarTwitterOffset == 0)
+                    if (popularTwitterOffset == 0)
                     {
                         popularWall.Clear();
                         firstTwitterId = twitterList.Data[0].TwitterId;
@@ -189,7 +189,7 @@ namespace Pelretix.Views
                         }
                     }
                     popularWall.Add(twitterList.Data.ToList());
-                    popuarTwitterOffset += 20;
+                    popularTwitterOffset += 20;
                 }
                 GlobalLoading.Instance.IsLoading = false;
             });
@@ -224,14 +224,14 @@ namespace Pelretix.Views
                 {
                     if (latestTwitterOffset == 0)
                     {
-                        lastestWall.Clear();
+                        latestWall.Clear();
                         if (!isLatestHasNewPolling)
                         {
                             isLatestHasNewPolling = true;
                             TwitterLatestHasNew();
                         }
                     }
-                    lastestWall.Add(twitterList.Data.ToList());
+                    latestWall.Add(twitterList.Data.ToList());
                     latestTwitterOffset += 20;
                 }
                 GlobalLoading.Instance.IsLoading = false;
@@ -539,7 +539,7 @@ namespace Pelretix.Views
             switch (mainPivot.SelectedIndex)
             {
                 case 0:
-                    popuarTwitterOffset = 0;
+                    popularTwitterOffset = 0;
                     TwitterPopular();
                     pivot_title.Text = string.Empty;
                     refresh.Visibility = Visibility.Collapsed;

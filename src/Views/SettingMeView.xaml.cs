@@ -111,8 +111,8 @@ namespace Pelretix.Views
         }
         private void AccountEditReceived(string result)
         {
-            Pelretix.Model.ErrorMsg erroMsg = JsonUtil.Parse<Pelretix.Model.ErrorMsg>(result);
-            if ((erroMsg != null) && (erroMsg.Message != null) && (erroMsg.Message.Equals("修改成功")))
+            Pelretix.Model.ErrorMsg errorMsg = JsonUtil.Parse<Pelretix.Model.ErrorMsg>(result);
+            if ((errorMsg != null) && (errorMsg.Message != null) && (errorMsg.Message.Equals("修改成功")))
             {
                 UIDispatcher.BeginInvoke(() =>
                 {
@@ -125,7 +125,7 @@ namespace Pelretix.Views
                     needUpdateInfoCallBack = false;
                     if (!needUpdateAvatarCallBack)
                     {
-                        UpdataOk();
+                        UpdateOk();
                     }
                 }
             }
@@ -133,22 +133,22 @@ namespace Pelretix.Views
             {
                 UIDispatcher.BeginInvoke(() =>
                 {
-                    if (erroMsg == null || erroMsg.Error == null)
+                    if (errorMsg == null || errorMsg.Error == null)
                     {
                         return;
                     }
-                    if (erroMsg.Error.Equals("invalid_nickname"))
+                    if (errorMsg.Error.Equals("invalid_nickname"))
                     {
                         ToastHelper.Show("昵称有非法字符");
                     }
-                    else if (erroMsg.Error.Equals("invalid_birthday"))
+                    else if (errorMsg.Error.Equals("invalid_birthday"))
                     {
                         ToastHelper.Show("无效的生日日期");
                     }
-                    else if (erroMsg.Error.Equals("invalid_about_me"))
+                    else if (errorMsg.Error.Equals("invalid_about_me"))
                     {
                         ToastHelper.Show("美丽宣言有非法字符");
-                    }else if(erroMsg.Error.Equals("nickname_not_available")){
+                    }else if(errorMsg.Error.Equals("nickname_not_available")){
                         ToastHelper.Show("昵称已被使用");
                     }
                 });
@@ -203,7 +203,7 @@ namespace Pelretix.Views
                 needUpdateAvatarCallBack = false;
                 if (!needUpdateInfoCallBack)
                 {
-                    UpdataOk();
+                    UpdateOk();
                 }
             }
             UIDispatcher.BeginInvoke(() =>
@@ -213,7 +213,7 @@ namespace Pelretix.Views
         }
 
         //修改资料成功
-        private void UpdataOk()
+        private void UpdateOk()
         {
             UIDispatcher.BeginInvoke(() =>
             {

@@ -3,6 +3,7 @@ using System.Windows;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Pelretix.API;
+using Pelretix.Cache;
 using Pelretix.Model;
 using System.IO.IsolatedStorage;
 using Pelretix.Data;
@@ -18,7 +19,7 @@ namespace Pelretix.Views
 {
     public partial class SettingView : PhoneApplicationPage
     {
-        private const string CacheDirectory = "CachedImages";
+        private const string CacheDirectory = CacheStore.CACHE_FOLDER;
         public SettingView()
         {
             InitializeComponent();
@@ -82,11 +83,8 @@ namespace Pelretix.Views
                 if (isolatedStorage.DirectoryExists(CacheDirectory))
                 {
                     string[] files = isolatedStorage.GetFileNames(CacheDirectory + "\\*");
-                    int i = 0;
                     foreach (string file in files)
                     {
-                        i++;
-                        
                         isolatedStorage.DeleteFile(System.IO.Path.Combine(CacheDirectory, file));
                     }
 

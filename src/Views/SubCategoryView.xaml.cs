@@ -74,12 +74,9 @@ namespace Pelretix.Views
 
         private void LayoutRoot_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            NavigationTreeItem navigationTreeItem = (((sender as Grid).DataContext) as NavigationTreeItem);
+            NavigationTreeItem navigationTreeItem = (sender as Grid).DataContext as NavigationTreeItem;
             DataShare.Write("Nid", navigationTreeItem.Info.Nid);
             DataShare.Write("WordName", navigationTreeItem.Info.WordName);
-            string urlParam = navigationTreeItem.Info.Url;
-            string jsonParam = StringUtil.GetUrlParamValue(urlParam, "json_params");
-            UrlParams jsonParamModel = JsonUtil.Parse<UrlParams>(HttpUtility.UrlDecode(jsonParam));
             DataShare.Write("Url", navigationTreeItem.Info.Url);
             NavigationUtil.Navigate(new Uri("/Views/ItemCategoryView.xaml", UriKind.RelativeOrAbsolute));
         }
