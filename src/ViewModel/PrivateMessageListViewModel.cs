@@ -65,9 +65,9 @@ namespace Pelretix.ViewModel
                         }
                         else
                         {
-                            foreach (PrivateMessage ss in messages.PrivateMsg)
+                            foreach (PrivateMessage message in messages.PrivateMsg)
                             {
-                                Messages.Add(ss);
+                                Messages.Add(message);
                             }
                         }
                         page++;

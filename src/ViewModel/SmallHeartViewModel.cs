@@ -91,9 +91,9 @@ namespace Pelretix.ViewModel
                         }
                         else
                         {
-                            foreach (LikedItem ss in lld.Data)
+                            foreach (LikedItem item in lld.Data)
                             {
-                                LikedData.Add(ss);
+                                LikedData.Add(item);
                             }
                         }
                         page++;

@@ -65,9 +65,9 @@ namespace Pelretix.Views
                     pmsg.FromUserId = DataStore.Read<string>("UserId");
                     pmsg.MessageContent = e.Result;
                     pmsg.ToUserId = PrivateTalkMessageViewModel.herUserId;
-					Random ran = new Random();
-					string s1 = Convert.ToString(ran.NextDouble() * 100);
-                    pmsg.MessageId = DataStore.Read<string>("UserId") + s1;
+					Random random = new Random();
+					string suffix = Convert.ToString(random.NextDouble() * 100);
+                    pmsg.MessageId = DataStore.Read<string>("UserId") + suffix;
                     pmsg.MessageTime = "1";
                     PrivateTalkMessageViewModel.Messages.Add(pmsg);
                     PrivateTalkMessageViewModel.PrivateMsgSend(pmsg);
